@@ -1,0 +1,74 @@
+using System.Net;
+using System.Threading.Tasks;
+using Sage.PL.SDrive.Defs;
+using Xunit;
+
+namespace Enterprise.Tests.SDriveDefs
+{
+    public class DriveExceptionTests
+    {
+        [Fact]
+        public void ErrorCode_PrefersExplicitCode_ThenStatusThenHttpStatus()
+        {
+            Assert.Equal("X1", new DriveException("m", "X1").ErrorCode);
+            Assert.Equal("0", new DriveException("m").ErrorCode);
+            Assert.Equal("2", new DriveException(new WebException("m", WebExceptionStatus.ConnectFailure)).ErrorCode);
+        }
+
+        [Fact]
+        public void WebException_FromHttp429_KeepsStatusAndHttpStatus()
+        {
+            int port = TestServer.FreePort();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var answer = Task.Run(() =>
+                {
+                    var ctx = listener.GetContext();
+                    ctx.Response.StatusCode = 429;
+                    ctx.Response.Close();
+                });
+                var ex = Assert.Throws<WebException>(() => WebRequest.Create($"http://127.0.0.1:{port}/").GetResponse().Dispose());
+                answer.Wait();
+                var drive = new DriveException(ex);
+                Assert.Equal(WebExceptionStatus.ProtocolError, drive.Status);
+                Assert.Equal((HttpStatusCode)429, drive.StatusCode);
+                Assert.Equal(((int)WebExceptionStatus.ProtocolError).ToString(), drive.ErrorCode);
+            }
+        }
+
+        [Fact]
+        public void WebException_ConnectionRefused_GivesNetworkStatusNumber()
+        {
+            int port = TestServer.FreePort();
+            var ex = Assert.Throws<WebException>(() => WebRequest.Create($"http://127.0.0.1:{port}/").GetResponse().Dispose());
+            var drive = new DriveException(ex);
+            Assert.Equal(WebExceptionStatus.ConnectFailure, drive.Status);
+            Assert.Equal((HttpStatusCode)0, drive.StatusCode);
+            Assert.Equal("2", drive.ErrorCode);
+        }
+    }
+
+    public class CompanyInfoTests
+    {
+        [Fact]
+        public void PropertyChanged_OnlyOnRealChange_AndClearNotifiesNonEmptyValues()
+        {
+            var info = new CompanyInfo("123", null);
+            Assert.Equal("123", info.NIP);
+            var raised = new System.Collections.Generic.List<string>();
+            info.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            info.NIP = "123";
+            Assert.Empty(raised);
+            info.Name = "Firma";
+            Assert.Equal(new[] { "Name" }, raised);
+            raised.Clear();
+            info.Clear();
+            Assert.Equal(new[] { "Name", "NIP" }, raised);
+            raised.Clear();
+            info.Clear();
+            Assert.Empty(raised);
+        }
+    }
+}
