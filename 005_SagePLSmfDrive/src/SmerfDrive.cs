@@ -582,6 +582,7 @@ namespace Sage.PL.SmfDrive
             if (client != null)
             {
                 client.SetAuthenticationCredentials(string.Empty, string.Empty);
+                AuthorizationChanged?.Invoke(string.Empty);
             }
         }
 
@@ -928,6 +929,7 @@ namespace Sage.PL.SmfDrive
                 // Only a successful check updates LoggedUserName, with the login last passed to
                 // SetAuthenticationcredentials.
                 LoggedUserName = userName;
+                AuthorizationChanged?.Invoke(userName);
             }
 
             return retVal;
