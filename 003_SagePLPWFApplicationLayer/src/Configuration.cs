@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Windows.Threading;
 using Sage.PL.PWF.Defs;
 using Sage.PL.SDrive.Defs;
-using Sage.PL.Internal.Tools;
 #if (!PRESENTATION_SERVER)
 using Sage.PL.PWF.UI;
 #endif

@@ -62,7 +62,7 @@ namespace Sage.PL.PWF.ApplicationLayer
         /// Anonimowe wywołanie eventu w pasujących do eventu wątkach
         /// </summary>
         /// <param name="handler">Lista procedur procesujących zdarzenie</param>
-        public static void BeginInvokeHandlers<T>(EventHandler<T> handler, T eventArgs) where T : EventArgs
+        public static void BeginInvokeHandlers<T>(this EventHandler<T> handler, T eventArgs) where T : EventArgs
         {
             if (handler == null || eventArgs == null)
                 return;

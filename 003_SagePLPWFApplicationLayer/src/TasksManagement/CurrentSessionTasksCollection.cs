@@ -129,7 +129,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
             {
                 // A Working record older than 30 seconds is only a candidate; it is cancelled only
                 // if the manager no longer reports it as running.
-                TaskRecordsPair[] fakes = this.Where(t => t.TaskRecord.State == (short)PwfTaskState.Working && (now - t.TaskRecord.StartDate).TotalSeconds > 30).ToArray();
+                TaskRecordsPair[] fakes = this.Where(t => t.TaskRecord.State == (short)PWF.Defs.TaskState.InWork && (now - t.TaskRecord.StartDate).TotalSeconds > 30).ToArray();
 
                 if (fakes.Length > 0)
                 {
@@ -138,7 +138,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
 
                     foreach (TaskRecordsPair task in fakes)
                         if (currentlyRunning.Any(t => t.TaskRecord.GuidId == task.TaskRecord.GuidId) == false)
-                            task.TaskRecord.State = (short) PwfTaskState.Cancelled;
+                            task.TaskRecord.State = (short)PWF.Defs.TaskState.Canceled;
                 }
             }
 
@@ -173,13 +173,13 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         {
             // Anuluj w menadżerze zadań
             if (tasksManager != null)
-                tasksManager.CancelRegisteredTasks(toCancel.Where(pair => pair.TaskRecord.State != (short)PwfTaskState.Faulted).Select(pair => pair.TaskRecord));
+                tasksManager.CancelRegisteredTasks(toCancel.Where(pair => pair.TaskRecord.State != (short)PWF.Defs.TaskState.Faulted).Select(pair => pair.TaskRecord));
 
             // Do tego w tej chwili "skolejkowane" - dodajemy wszystkie, a potem przetwarzamy wszystko 
             injectCreatedFromBuf(true);
 
             // I dopiero teraz z zawieszonych jeden po drugim, bo są w Processing
-            if (taskRepository == null || toCancel.Any(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == (short)PwfTaskState.Faulted) == false)
+            if (taskRepository == null || toCancel.Any(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == (short)PWF.Defs.TaskState.Faulted) == false)
                 return;
 
             try
@@ -194,12 +194,12 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                         {
                             // Runs in parallel with the list removal below; Wait then joins them,
                             // so exceptions from the task reach the AggregateException handler.
-                            tasksManager.RemoveFaultedTasks(toCancel.Where(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == (short)PwfTaskState.Faulted).Select(pair => pair.TaskRecord));
+                            tasksManager.RemoveFaultedTasks(toCancel.Where(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == (short)PWF.Defs.TaskState.Faulted).Select(pair => pair.TaskRecord));
                         }
                     );
 
                 // Usunięcie z listy
-                foreach (TaskRecordsPair pair in toCancel.Where(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == (short)PwfTaskState.Faulted))
+                foreach (TaskRecordsPair pair in toCancel.Where(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == (short)PWF.Defs.TaskState.Faulted))
                     Remove(pair);
 
                 // A failure here is traced and swallowed, so the call returns normally even if
@@ -304,16 +304,16 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         private void processChange(PwfTaskEventArgs args)
         {
             // Nowe doczepiamy w dodawarce
-            if (args.Removed == false && args.TaskRegistrations.Any(tr => tr.TaskRecord.State == (short)PwfTaskState.Created))
+            if (args.Removed == false && args.TaskRegistrations.Any(tr => tr.TaskRecord.State == (short)PWF.Defs.TaskState.Created))
             {
                 // nowe trafiają do przedpokoju
-                foreach (TaskRecordsPair pair in args.TaskRegistrations.Where(tr => tr.TaskRecord.State == (short)PwfTaskState.Created).Select(tr => new TaskRecordsPair(tr.TaskRecord, tr.FileRecord)))
+                foreach (TaskRecordsPair pair in args.TaskRegistrations.Where(tr => tr.TaskRecord.State == (short)PWF.Defs.TaskState.Created).Select(tr => new TaskRecordsPair(tr.TaskRecord, tr.FileRecord)))
                     createdTasks.Enqueue(pair);
 
                 // no chyba, że nie sa w wyświetlanym przedziale
-                if (args.TaskRegistrations.Count(tr => tr.TaskRecord.State == (short)PwfTaskState.Created) != args.TaskRegistrations.Count())
+                if (args.TaskRegistrations.Count(tr => tr.TaskRecord.State == (short)PWF.Defs.TaskState.Created) != args.TaskRegistrations.Count())
                 {
-                    refresh(args.Removed, args.TaskRegistrations.Where(tr => tr.TaskRecord.State != (short)PwfTaskState.Created).Select(tr => new TaskRecordsPair(tr.TaskRecord, tr.FileRecord)));
+                    refresh(args.Removed, args.TaskRegistrations.Where(tr => tr.TaskRecord.State != (short)PWF.Defs.TaskState.Created).Select(tr => new TaskRecordsPair(tr.TaskRecord, tr.FileRecord)));
                 }
                 return;
             }

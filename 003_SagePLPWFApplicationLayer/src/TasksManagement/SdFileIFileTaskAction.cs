@@ -28,7 +28,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         {
             if (fileRecord == null)
                 throw new ArgumentNullException("fileRecord");
-            if (fileRecord == null)
+            if (iFile == null)
                 throw new ArgumentNullException("iFile");
             if (work == null)
                 throw new ArgumentNullException("work");

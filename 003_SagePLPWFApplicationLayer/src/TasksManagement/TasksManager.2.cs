@@ -249,6 +249,16 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         private List<LimitedTaskQueue> taskQueues;
         private ushort lastEnqueuedQueueIndex;
         private LimitedTaskQueue allTypesQueue;
+
+        /// <summary>
+        /// Builds the queues configured in appSettings and the shared queue for all other types.
+        /// </summary>
+        internal TasksRegistry()
+        {
+            taskQueues = ConfigLimits().ToList();
+            allTypesQueue = new LimitedTaskQueue();
+            taskQueues.Add(allTypesQueue);
+        }
         
         /// <summary>
         /// Reads every appSettings key starting with "LimitedTaskQueue". The value is a comma list
