@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Enterprise.Tests
 {
     /// <summary>Helpers for tests that talk to a local HTTP listener.</summary>

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using System.Windows.Threading;
 using Sage.PL.PWF.Defs;
 using Sage.PL.SDrive.Defs;
@@ -81,12 +82,29 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         {
         }
 
+        /// <summary>
+        /// Runs the action on the dispatcher's thread and waits for it
+        /// </summary>
         private void onDispatcher(Action action)
         {
             if (this.dispatcher == null || this.dispatcher.CheckAccess())
+            {
                 action();
-            else
-                this.dispatcher.Invoke(action);
+                return;
+            }
+            Exception error = null;
+            using (var done = new ManualResetEvent(false))
+            {
+                this.dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                {
+                    try { action(); }
+                    catch (Exception ex) { error = ex; }
+                    finally { done.Set(); }
+                }));
+                done.WaitOne();
+            }
+            if (error != null)
+                throw error;
         }
 
         private int indexOf(Guid guid)
