@@ -1,5 +1,4 @@
 using Symfonia.PL.Common.eArchive.API.Interfaces;
-using Symfonia.PL.Common.eArchive.Entities;
 
 /// <summary>
 /// Declares the eArchive invoice import contract for this module; members come from the other part
