@@ -132,12 +132,7 @@ namespace Enterprise.Tests.PwfApplicationLayer
             return dispatcher;
         }
 
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && !condition(); i++)
-                Thread.Sleep(100);
-            return condition();
-        }
+        private static bool WaitFor(Func<bool> condition) => TasksManagerTests.WaitFor(condition);
 
         [Fact]
         public void CurrentSession_FillsFromRepositoryAndLiveEvents()

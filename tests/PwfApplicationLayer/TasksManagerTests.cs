@@ -17,7 +17,7 @@ namespace Enterprise.Tests.PwfApplicationLayer
 {
     public class TasksManagerTests
     {
-        private static bool WaitFor(Func<bool> condition, int seconds = 30)
+        internal static bool WaitFor(Func<bool> condition, int seconds = 30)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
