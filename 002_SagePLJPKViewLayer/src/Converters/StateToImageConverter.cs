@@ -10,13 +10,13 @@ namespace Sage.PL.JPK.ViewLayer.Converters
     {
         /// <summary>
         /// Expects at least five bound values: state, error code, authorization type, metadata,
-        /// signed metadata; unset state falls back to Nothing and unset code to zero.
+        /// signed metadata; unset state falls back to None and unset code to zero.
         /// </summary>
         public object Convert(object[] values, System.Type targetType, object parameter,
 
 System.Globalization.CultureInfo culture)
         {
-            JpkStatus state = (values[0] != DependencyProperty.UnsetValue ? (JpkStatus)values[0] : JpkStatus.Nothing);
+            JpkStatus state = (values[0] != DependencyProperty.UnsetValue ? (JpkStatus)values[0] : JpkStatus.None);
             short errorCode = 0;
             if (values[1] != DependencyProperty.UnsetValue)
             {
@@ -108,7 +108,7 @@ System.Globalization.CultureInfo culture)
                         break;
                     }
 
-                // Nothing and any other state give no icon unless the error code below overrides
+                // None and any other state give no icon unless the error code below overrides
                 // it.
                 default:
                     {

@@ -19,7 +19,7 @@ namespace Sage.PL.JPK.ViewLayer.Converters
                 case JpkStatus.Accepted:
                     // Only UPO authorisation changes the text; other types fall back to the
                     // status's own string.
-                    if (values[2] != DependencyProperty.UnsetValue && (AuthorizationType)values[2] == AuthorizationType.Upo)
+                    if (values[2] != DependencyProperty.UnsetValue && (AuthorizationType)values[2] == AuthorizationType.UPO)
                     {
                         // Signed metadata (values[4]) is checked before generated metadata
                         // (values[3]), so once both strings exist the signed text wins.
@@ -34,7 +34,7 @@ namespace Sage.PL.JPK.ViewLayer.Converters
                     }
                     return EnumHelper.GetStringValue(status);
                 case JpkStatus.Finished:
-                    if (values[2] != DependencyProperty.UnsetValue && (AuthorizationType)values[2] == AuthorizationType.Upo)
+                    if (values[2] != DependencyProperty.UnsetValue && (AuthorizationType)values[2] == AuthorizationType.UPO)
                     {
                         // A finished UPO submission whose action is Send is reported as not yet
                         // generated; any other action keeps the status's own text.

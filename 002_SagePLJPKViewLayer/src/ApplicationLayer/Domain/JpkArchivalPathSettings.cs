@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using Sage.PL.JPK.ApplicationLayer.Interface;
+
+namespace Sage.PL.JPK.ApplicationLayer.Domain
+{
+    /// <summary>The documents folders used before, kept in the JPK settings.</summary>
+    public class JpkArchivalPathSettings : IArchivalPathSettings
+    {
+        private readonly IJpkSettingsService jpkSettingsService;
+
+        public JpkArchivalPathSettings(IJpkSettingsService jpkSettingsService)
+        {
+            this.jpkSettingsService = jpkSettingsService;
+        }
+
+        public List<string> GetPaths()
+        {
+            return (jpkSettingsService.ReadSettings() ?? jpkSettingsService.GetDefaultSettings()).DocumentsPathsArchivalList;
+        }
+
+        public void SavePaths(List<string> paths)
+        {
+            var settings = jpkSettingsService.ReadSettings() ?? jpkSettingsService.GetDefaultSettings();
+            settings.DocumentsPathsArchivalList = paths;
+            jpkSettingsService.SaveSettings(settings);
+        }
+    }
+}

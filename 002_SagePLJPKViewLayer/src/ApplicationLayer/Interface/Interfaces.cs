@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using Sage.PL.JPK.ApplicationLayer.Domain;
+
+namespace Sage.PL.JPK.ApplicationLayer.Interface
+{
+    public interface IJpkSettingsService
+    {
+        SendJpkSettings ReadSettings();
+        SendJpkSettings GetDefaultSettings();
+        void SaveSettings(SendJpkSettings settings);
+    }
+
+    /// <summary>The documents folders used before.</summary>
+    public interface IArchivalPathSettings
+    {
+        List<string> GetPaths();
+        void SavePaths(List<string> paths);
+    }
+
+    /// <summary>Kind of the taxpayer's identifier.</summary>
+    public enum TaxIdentifierType
+    {
+        NIP,
+        PESEL
+    }
+}
