@@ -1,6 +1,7 @@
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Sage.PL.App.Interfaces;
 using Sage.PL.App.Interfaces.DTO;
 using Sage.PL.Common.Application;
@@ -148,10 +149,11 @@ namespace Sage.PL.Forte.Subjects.Module
 
 		/// <summary>
 		/// Each opened database gets a fresh, empty permissions cache, so answers from an earlier
-		/// database or user are never reused.
+		/// database or user are never reused. The module's tables are created when missing.
 		/// </summary>
 		private void DatabaseManager_DatabaseOpened(object sender, DatabaseEventArgs e)
 		{
+			DAL.SubjectsSchema.Apply(databaseManager.Connection);
 			permisionsCache = new MemoryCache(nameof(SubjectsSQLModule) + ".PermisionsCache");
 			permissionsRepository.PermissionsChanged += PermissionsRepository_PermissionsChanged;
 		}

@@ -96,6 +96,13 @@ namespace Sage.PL.App.Interfaces.DTO
 
 namespace Sage.PL.App.Interfaces.Enums
 {
+    /// <summary>How a dialog's window is laid out.</summary>
+    public enum WindowLayoutType
+    {
+        ApplicationModule,
+        Dialog
+    }
+
     /// <summary>Kinds of links; bits apart from <see cref="LinkServerMode"/>.</summary>
     [Flags]
     public enum LinkType
