@@ -5,23 +5,14 @@ namespace Sage.PL.JPK.ApplicationLayer.Helpers
 {
     public static class ViewHelper
     {
-        /// <summary>Closes the window holding the view: a dialog closes with the given result.</summary>
-        public static void CloseView(FrameworkElement view, bool dialogResult)
+        /// <summary>Closes the view: with closeWindow the window holding it closes, otherwise the view is hidden.</summary>
+        public static void CloseView(FrameworkElement view, bool closeWindow)
         {
-            Window window = view as Window ?? Window.GetWindow(view);
-            if (window == null)
-                return;
-
-            try
-            {
-                window.DialogResult = dialogResult;
-                return;
-            }
-            catch (System.InvalidOperationException)
-            {
-                // Not shown as a dialog: it is closed without a result.
-            }
-            window.Close();
+            Window window = Window.GetWindow(view);
+            if (closeWindow && window != null)
+                window.Close();
+            else
+                view.Visibility = Visibility.Collapsed;
         }
     }
 
