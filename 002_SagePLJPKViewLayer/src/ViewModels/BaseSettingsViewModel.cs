@@ -43,7 +43,7 @@ namespace Sage.PL.JPK.ViewLayer.ViewModels
         /// <summary>Loads the stored settings, or the defaults when none are stored.</summary>
         protected void Load()
         {
-            SendJpkSettings settings = settingsService.ReadSettings() ?? settingsService.GetDefaultSettings();
+            SendJpkSettings settings = settingsService.ReadSettingsOrDefault();
             documentsPath = settings.DocumentsPath;
             documentsPathsArchivalList = settings.DocumentsPathsArchivalList;
             storeLocation = settings.StoreLocation;

@@ -21,7 +21,7 @@ namespace Sage.PL.JPK.ViewLayer.ViewModels
         {
             Module = module;
             Records = new ObservableCollection<JpkReportRecord>();
-            string path = (jpkSettingsService.ReadSettings() ?? jpkSettingsService.GetDefaultSettings()).DocumentsPath;
+            string path = jpkSettingsService.ReadSettingsOrDefault().DocumentsPath;
             if (Directory.Exists(path))
                 foreach (string file in Directory.GetFiles(path, "*.xml"))
                     Records.Add(new JpkReportRecord { FileName = Path.GetFileName(file), Repository = path, Module = module });

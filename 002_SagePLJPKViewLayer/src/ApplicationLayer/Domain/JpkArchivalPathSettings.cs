@@ -15,12 +15,12 @@ namespace Sage.PL.JPK.ApplicationLayer.Domain
 
         public List<string> GetPaths()
         {
-            return (jpkSettingsService.ReadSettings() ?? jpkSettingsService.GetDefaultSettings()).DocumentsPathsArchivalList;
+            return jpkSettingsService.ReadSettingsOrDefault().DocumentsPathsArchivalList;
         }
 
         public void SavePaths(List<string> paths)
         {
-            var settings = jpkSettingsService.ReadSettings() ?? jpkSettingsService.GetDefaultSettings();
+            var settings = jpkSettingsService.ReadSettingsOrDefault();
             settings.DocumentsPathsArchivalList = paths;
             jpkSettingsService.SaveSettings(settings);
         }

@@ -10,6 +10,15 @@ namespace Sage.PL.JPK.ApplicationLayer.Interface
         void SaveSettings(SendJpkSettings settings);
     }
 
+    public static class JpkSettingsServiceExtensions
+    {
+        /// <summary>The stored settings, or the defaults when none are stored yet.</summary>
+        public static SendJpkSettings ReadSettingsOrDefault(this IJpkSettingsService service)
+        {
+            return service.ReadSettings() ?? service.GetDefaultSettings();
+        }
+    }
+
     /// <summary>The documents folders used before.</summary>
     public interface IArchivalPathSettings
     {
