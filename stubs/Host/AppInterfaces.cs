@@ -42,24 +42,20 @@ namespace Sage.PL.App.Interfaces
 
         public static void Setup(object client, ILinkServer server, string baseName, int nType, Action<UseLinkData> action)
         {
-            lock (links)
-                links[baseName] = new Link { Client = client, Server = server, Type = nType, Action = action };
+            links[baseName] = new Link { Client = client, Server = server, Type = nType, Action = action };
         }
 
         /// <summary>The combined type the link was set up with, null when there is no such link.</summary>
         public static int? GetType(string baseName)
         {
-            lock (links)
-                return links.TryGetValue(baseName, out var link) ? link.Type : (int?)null;
+            return links.TryGetValue(baseName, out var link) ? link.Type : (int?)null;
         }
 
         /// <summary>Uses the link: its action gets the link's data. False when there is no such link.</summary>
         public static bool Use(string baseName)
         {
-            Link link;
-            lock (links)
-                if (!links.TryGetValue(baseName, out link))
-                    return false;
+            if (!links.TryGetValue(baseName, out var link))
+                return false;
             link.Action?.Invoke(new UseLinkData { Client = link.Client, Server = link.Server, BaseName = baseName, Type = link.Type });
             return true;
         }

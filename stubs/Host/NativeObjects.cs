@@ -9,7 +9,6 @@ using Sage.PL.FK.Api.BusinessLayer.Enums;
 public unsafe struct CWPFActiveDesktop
 {
     public bool Visible;
-    public int AdjustCount;
     public void* Window;
 
     /// <summary>A new hidden window object in native memory.</summary>
@@ -21,7 +20,7 @@ public unsafe struct CWPFActiveDesktop
     }
 
     public bool IsWindowVisible() => Visible;
-    public void AdjustSize() => AdjustCount++;
+    public void AdjustSize() { }
     public void ShowHideWindow(bool show) => Visible = show;
     public void* GetWindow() => Window;
 }

@@ -192,10 +192,11 @@ namespace Enterprise.Tests.Clr
             form.FirstPage = false;
             Assert.Equal((int)_BRWStrona.BRW_STRONA_OBIE, w.IleStron);
             engine->Formularz = null;
+            var waitFlags = engine->WaitFlags;
 
             w.Deinitialize();
             w.StopImmediately();
-            Assert.Equal(0, engine->WaitFlags);
+            Assert.Equal(0, waitFlags);
             w.Deinitialize();
             w.Dispose();
         }

@@ -3,6 +3,14 @@ namespace CLR;
 unsafe public partial class BRWInfoWrapper
 {
     /// <summary>
+    /// Frees the native engine object of a wrapper that was not disposed.
+    /// </summary>
+    ~BRWInfoWrapper()
+    {
+        Dispose(false);
+    }
+
+    /// <summary>
     /// Creates the native engine object.
     /// </summary>
     private void Initialize()
