@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 using Sage.PL.Common.Controls.Commands;
 using Sage.PL.Common.Interfaces.CardIndex;
@@ -133,7 +134,7 @@ namespace Sage.PL.Common.Interfaces.CardIndex
         IList<CardIndexMenuOperation> GetMenuOperations(string cardIndexName, string menuName);
     }
 
-    /// <summary>Collects a menu's operations from the modules each time the menu is built.</summary>
+    /// <summary>Collects a menu's operations, the host's print operation and the modules', each time the menu is built.</summary>
     public class CardIndexMenuOperationsRegister : ICardIndexMenuOperationsRegister
     {
         public event EventHandler<MenuOperationsNeededEventArgs> MenuOperationsNeeded;
@@ -141,6 +142,8 @@ namespace Sage.PL.Common.Interfaces.CardIndex
         public IList<CardIndexMenuOperation> GetMenuOperations(string cardIndexName, string menuName)
         {
             var args = new MenuOperationsNeededEventArgs(cardIndexName, menuName);
+            args.MenuOperations.Add(new CardIndexMenuOperation("Toolbar~/!Print", new KeyGesture(Key.P, ModifierKeys.Control),
+                new PrintSourcesCommand(), 0, "_Wydruki", 0));
             MenuOperationsNeeded?.Invoke(this, args);
             return args.MenuOperations;
         }
@@ -166,6 +169,25 @@ namespace Sage.PL.Common.Interfaces.CardIndex
             Group = group;
             MenuPath = menuPath;
             Order = order;
+        }
+    }
+
+    /// <summary>The host's print operation: prints the items it is pointed at, a line of their values each.</summary>
+    public class PrintSourcesCommand : ICommand
+    {
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+
+        public bool CanExecute(object parameter) => parameter is CardIndexOperationCommandParam;
+
+        public void Execute(object parameter)
+        {
+            var dialog = new PrintDialog();
+            if (dialog.ShowDialog() != true)
+                return;
+            var document = new FlowDocument();
+            foreach (var item in ((CardIndexOperationCommandParam)parameter).Sources ?? Enumerable.Empty<object>())
+                document.Blocks.Add(new Paragraph(new Run(string.Join("; ", item.GetType().GetProperties().Select(p => p.GetValue(item))))));
+            dialog.PrintDocument(((IDocumentPaginatorSource)document).DocumentPaginator, "Kartoteka");
         }
     }
 

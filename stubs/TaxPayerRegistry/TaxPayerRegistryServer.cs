@@ -76,7 +76,6 @@ namespace TaxPayerRegistry
         private JObject Result(JObject result)
         {
             result["requestId"] = "req-" + Interlocked.Increment(ref requestNumber);
-            result["requestDateTime"] = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss");
             return new JObject { ["result"] = result };
         }
 
@@ -105,7 +104,7 @@ namespace TaxPayerRegistry
             using (var sha = SHA512.Create())
             {
                 byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(text));
-                for (int i = 0; i < transformations; i++)
+                for (int i = 1; i < transformations; i++)
                     hash = sha.ComputeHash(Encoding.UTF8.GetBytes(BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant()));
                 return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
             }

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using Sage.PL.Database.Interfaces;
 using Sage.PL.Forte.Subjects.DAL;
 using Sage.PL.Forte.Subjects.DAL.Repositories;
@@ -114,6 +117,30 @@ namespace Enterprise.Tests.SubjectsModule
 
             Assert.Equal(3, AccountChecks().Count(c => c.FlatFile));
             Assert.Equal(new[] { true, true, false }, AccountChecks().Select(c => c.Assigned));
+        }
+
+        [Fact]
+        public void FlatFile_AsTheRegistryPublishesIt_FindsItsAccountOnly()
+        {
+            // sha512sum of "20261214" + ActiveNip + Account1, then sha512sum of that hex: 2 transformations.
+            const string digest = "398726fd2cad66cbd3cca83b7857d9018fa14c7f702245625236394de5cb69da59d23b9d76b8ba6c55ac64ae198d79b4b3860ba9a853067f8f555397b9ad892b";
+            registry.Dispose();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(System.Configuration.ConfigurationManager.AppSettings["TaxPayerRegistryUrl"]);
+                listener.Start();
+                var answer = Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    byte[] body = Encoding.UTF8.GetBytes("{\"naglowek\":{\"liczbaTransformacji\":2},\"skrotyPodatnikowCzynnych\":[\"" + digest + "\"],\"skrotyPodatnikowZwolnionych\":[]}");
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                });
+                var day = new DateTime(2026, 12, 14);
+                Assert.True(service.CheckContractorBankAccountInTaxPayerRegistry(1, 10, true, day).ResultData);
+                Assert.False(service.CheckContractorBankAccountInTaxPayerRegistry(1, 11, true, day).ResultData);
+                answer.Wait();
+            }
         }
 
         [Fact]

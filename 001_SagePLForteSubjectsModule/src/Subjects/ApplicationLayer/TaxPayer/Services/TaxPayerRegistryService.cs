@@ -44,8 +44,6 @@ namespace Sage.PL.Subjects.ApplicationLayer.TaxPayer.Services
             {
                 data.Name = (string)subject["name"];
                 data.StatusVat = (string)subject["statusVat"];
-                data.Regon = (string)subject["regon"];
-                data.AccountNumbers = subject["accountNumbers"]?.Select(a => (string)a).ToList() ?? new List<string>();
             }
             return data;
         }
@@ -57,8 +55,9 @@ namespace Sage.PL.Subjects.ApplicationLayer.TaxPayer.Services
         }
 
         /// <summary>
-        /// The flat file holds, for active and exempt taxpayers, the SHA-512 of the day (yyyyMMdd), the NIP and
-        /// the account number, hashed again as many times as its header says.
+        /// The flat file holds, for active and exempt taxpayers, the SHA-512 (lower-case hex) of the day (yyyyMMdd),
+        /// the NIP and the account number, hashed as many times in all as its header says: each time after the first
+        /// from the previous digest's hex text.
         /// </summary>
         public bool CheckBankAccountInFlatFile(string nip, string accountNo, DateTime date)
         {
@@ -80,7 +79,7 @@ namespace Sage.PL.Subjects.ApplicationLayer.TaxPayer.Services
             using (var sha = SHA512.Create())
             {
                 string hash = ToHex(sha.ComputeHash(Encoding.UTF8.GetBytes(text)));
-                for (int i = 0; i < transformations; i++)
+                for (int i = 1; i < transformations; i++)
                     hash = ToHex(sha.ComputeHash(Encoding.UTF8.GetBytes(hash)));
                 return hash;
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace Sage.PL.Subjects.Interfaces.TaxPayer.DTO
 {
@@ -10,8 +9,6 @@ namespace Sage.PL.Subjects.Interfaces.TaxPayer.DTO
         public DateTime ValidAt { get; set; }
         public string Name { get; set; }
         public string StatusVat { get; set; }
-        public string Regon { get; set; }
-        public List<string> AccountNumbers { get; set; } = new List<string>();
         /// <summary>The registry's identifier of the answer.</summary>
         public string RequestId { get; set; }
     }
