@@ -21,9 +21,6 @@ namespace DevExpress.Xpf.Editors
         public static void AddSelectedIndexChangedHandler(DependencyObject element, RoutedEventHandler handler) =>
             ((UIElement)element).AddHandler(SelectedIndexChangedEvent, handler);
 
-        public static void RemoveSelectedIndexChangedHandler(DependencyObject element, RoutedEventHandler handler) =>
-            ((UIElement)element).RemoveHandler(SelectedIndexChangedEvent, handler);
-
         /// <summary>Name of the item property shown for each item.</summary>
         public string DisplayMember
         {

@@ -76,11 +76,7 @@ namespace DevExpress.Xpf.Grid
         public TableView View
         {
             get { return view; }
-            set
-            {
-                view = value;
-                AddLogicalChild(value);
-            }
+            set { view = value; }
         }
 
         public event EventHandler<CopyingToClipboardEventArgs> CopyingToClipboard;

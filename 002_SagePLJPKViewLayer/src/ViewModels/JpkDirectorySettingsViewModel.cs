@@ -63,7 +63,7 @@ namespace Sage.PL.JPK.ViewLayer.ViewModels
                 // Reloads the archival list from stored settings before saving, so changes made in
                 // the Used Paths dialog are not overwritten by the copy loaded when this page was
                 // opened.
-                documentsPathsArchivalList = jpkSettingsService.ReadSettings().DocumentsPathsArchivalList;
+                documentsPathsArchivalList = jpkSettingsService.ReadSettingsOrDefault().DocumentsPathsArchivalList;
                 Save();
                 return;
             }

@@ -112,10 +112,10 @@ namespace Sage.PL.JPK.ViewLayer.ViewModels
             return StartPeriod.HasValue && StartPeriod.Value >= SequenceRequiredFrom;
         }
 
-        /// <summary>The report is written to an existing folder.</summary>
+        /// <summary>The report is written to a folder given by its full path, as the folder page accepts it.</summary>
         public override bool Validate()
         {
-            return !string.IsNullOrEmpty(documentsPath) && ValidateDirectoryPath("DocumentsPath", documentsPath, true) == null;
+            return !string.IsNullOrEmpty(documentsPath) && ValidateDirectoryPath("DocumentsPath", documentsPath, false) == null;
         }
     }
 }
