@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 
 namespace Sage.PL.SDrive.Defs
@@ -21,13 +20,12 @@ namespace Sage.PL.SDrive.Defs
 
         public static string GenerateSmfFileName(this SdFileRecord file)
         {
-            return GenerateSmfFileName(file.DocumentDate, file.DocumentKind, file.DocumentNumber, file.Version, file.FileName);
+            return GenerateSmfFileName(file.DocumentDate, (DocumentKind)file.DocumentKind, file.DocumentNumber, file.Version, file.FileName);
         }
 
         private static string GenerateSmfFileName(DateTime date, DocumentKind kind, string number, int version, string fileName)
         {
-            var safeNumber = new string((number ?? string.Empty).Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
-            return $"{date:yyyyMMdd}_{(short)kind}_{safeNumber}_{version}_{fileName}";
+            return $"{date:yyyyMMdd}_{(short)kind}_{number}_{version}_{fileName}";
         }
 
         /// <summary>

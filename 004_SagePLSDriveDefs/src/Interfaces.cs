@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 namespace Sage.PL.SDrive.Defs
 {
@@ -9,9 +8,6 @@ namespace Sage.PL.SDrive.Defs
     /// </summary>
     public interface IAttributes
     {
-        string SerializeToFile(Encoding encoding);
-        byte[] SerializeToByteArray(Encoding encoding);
-        int GetContentLength(Encoding encoding);
     }
 
     /// <summary>

@@ -10,9 +10,15 @@ namespace Sage.PL.SDrive.Defs
         public int Id { get; set; }
         public string FileName { get; set; }
         public DateTime DocumentDate { get; set; }
-        public DocumentKind DocumentKind { get; set; }
+        /// <summary>
+        /// the <see cref="Defs.DocumentKind"/> value of the record
+        /// </summary>
+        public short DocumentKind { get; set; }
         public string DocumentNumber { get; set; }
-        public DocumentState State { get; set; }
+        /// <summary>
+        /// the <see cref="DocumentState"/> value of the record
+        /// </summary>
+        public int State { get; set; }
         public short Version { get; set; }
         public short AcceptedVersion { get; set; }
         /// <summary>

@@ -69,8 +69,7 @@ namespace Sage.PL.SmfDrive
 			try
 			{
 				string tempPath = Path.Combine(Path.GetTempPath(), Path.GetTempFileName());
-				string json = JsonConvert.SerializeObject(this);
-				File.WriteAllText(tempPath, json, encoding);
+				File.WriteAllBytes(tempPath, SerializeToByteArray(encoding));
 				return tempPath;
 			}
 			catch(Exception ex)
@@ -79,8 +78,7 @@ namespace Sage.PL.SmfDrive
 		}
 
 		/// <summary>
-		/// Encodes the same JSON the file variant writes, so the two forms stay interchangeable for
-		/// a given encoding.
+		/// The bytes the file variant writes, so the two forms stay interchangeable for a given encoding.
 		/// </summary>
 		public byte[] SerializeToByteArray(Encoding encoding)
 		{

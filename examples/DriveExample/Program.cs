@@ -20,7 +20,7 @@ namespace DriveExample
 
         private static int Main(string[] args)
         {
-            if (args.Length != 1 || Directory.GetFiles(args[0]).Length < 2)
+            if (args.Length != 1 || !Directory.Exists(args[0]) || Directory.GetFiles(args[0]).Length < 2)
             {
                 Console.WriteLine("Użycie: DriveExample <folder z co najmniej dwoma plikami>");
                 return 1;
@@ -39,7 +39,7 @@ namespace DriveExample
                     FileName = Path.GetFileName(path),
                     DocumentNumber = $"FV/{++number}/2026",
                     DocumentDate = DateTime.Today,
-                    DocumentKind = DocumentKind.PurchaseInvoice,
+                    DocumentKind = (short)DocumentKind.PurchaseInvoice,
                     Version = 1,
                     Netto = 100m * number,
                     Brutto = 123m * number

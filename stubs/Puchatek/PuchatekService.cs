@@ -104,12 +104,18 @@ namespace Sage.PL.Puchatek.AppClient
                 return new ServiceResult<object> { Success = true };
             }
 
+            /// <summary>A login may use only the archives it reaches; any other is refused.</summary>
+            private PuchatekServer.Archive Reached(PuchatekServer.Account account, PuchatekServer.Archive archive)
+            {
+                return archive == null || server.Reaches(account, archive) ? archive : throw new UnauthorizedAccessException("FORBIDDEN");
+            }
+
             public ArchiveResponse GetArchiveItems(ArchiveRequest request)
             {
-                Authorized();
+                var account = Authorized();
                 lock (server)
                 {
-                    var found = server.Archives.Where(a => server.Matches(a, request)).ToList();
+                    var found = server.Archives.Where(a => server.Reaches(account, a) && server.Matches(a, request)).ToList();
                     var page = request.PageLen > 0 ? found.Skip(request.Page * request.PageLen).Take(request.PageLen) : found;
                     return new ArchiveResponse { Data = page.Select(a => a.ToItem()).ToArray(), Records = found.Count };
                 }
@@ -117,7 +123,10 @@ namespace Sage.PL.Puchatek.AppClient
 
             public IOperationResult<PutArchiveBeginResult> SendFileToArchiveBegin(PutArchiveRequest request)
             {
-                if (!Authorized().Login.Permissions.Contains(Permission.ArchivePermission))
+                var account = Current;
+                if (account == null)
+                    return Fail<PutArchiveBeginResult>("UNAUTHORIZED", "Nieprawidłowy login lub hasło");
+                if (!account.Login.Permissions.Contains(Permission.ArchivePermission))
                     return Fail<PutArchiveBeginResult>("FORBIDDEN", "Brak uprawnień do archiwum");
                 if (string.IsNullOrEmpty(request.Name) || !File.Exists(request.FilePath))
                     return Fail<PutArchiveBeginResult>("BAD_REQUEST", "Brak pliku do wysłania");
@@ -129,7 +138,8 @@ namespace Sage.PL.Puchatek.AppClient
 
             public IOperationResult SendFileToArchiveEnd(PutArchiveRequest request, PutArchiveBeginResult begin)
             {
-                Authorized();
+                if (Current == null)
+                    return Fail<object>("UNAUTHORIZED", "Nieprawidłowy login lub hasło");
                 var content = File.ReadAllBytes(request.FilePath);
                 lock (server)
                 {
@@ -155,26 +165,26 @@ namespace Sage.PL.Puchatek.AppClient
 
             private PuchatekServer.Archive Get(Func<PuchatekServer.Archive, bool> match, string what)
             {
-                Authorized();
+                var account = Authorized();
                 lock (server)
-                    return server.Archives.FirstOrDefault(match) ?? throw new FileNotFoundException("Nie znaleziono pliku w archiwum: " + what);
+                    return Reached(account, server.Archives.FirstOrDefault(match)) ?? throw new FileNotFoundException("Nie znaleziono pliku w archiwum: " + what);
             }
 
             public bool DeleteFile(Guid archiveUUID)
             {
-                Authorized();
+                var account = Authorized();
                 lock (server)
-                    return server.Archives.RemoveAll(a => a.Id == archiveUUID) > 0;
+                    return server.Archives.Remove(Reached(account, server.Archives.FirstOrDefault(a => a.Id == archiveUUID)));
             }
 
             public bool DeleteFile(ArchiveItem item) => item?.ArchiveUUID != null && DeleteFile(item.ArchiveUUID.Value);
 
             public bool UpdateLabels(List<Guid> archiveIds, List<string> labels)
             {
-                Authorized();
+                var account = Authorized();
                 lock (server)
                 {
-                    var archives = server.Archives.Where(a => archiveIds.Contains(a.Id)).ToList();
+                    var archives = server.Archives.Where(a => archiveIds.Contains(a.Id)).Select(a => Reached(account, a)).ToList();
                     archives.ForEach(a => a.Labels = new List<string>(labels));
                     return archives.Count > 0;
                 }
@@ -254,8 +264,6 @@ namespace Sage.PL.Puchatek.AppClient
                     var group = server.Groups.FirstOrDefault(g => g.Id == id);
                     return group == null ? null : new GroupDetails
                     {
-                        Id = group.Id,
-                        Name = group.Name,
                         Rules = group.Rules.Select(r => new GroupRuleDef { Archived = r.Archived, Labels = new List<string>(r.Labels), Contractors = new List<long>(r.Contractors) }).ToList()
                     };
                 }
@@ -271,14 +279,8 @@ namespace Sage.PL.Puchatek.AppClient
                         return false;
                     group.Name = data.Name ?? group.Name;
                     group.Members = new List<int>(data.Members ?? group.Members);
-                    // A rule marked Added is added, Removed is dropped, NoStateChange keeps the rule as it is.
-                    foreach (var rule in data.Rules ?? new List<GroupRuleDef>())
-                    {
-                        if (rule.Operation == OperationState.Added)
-                            group.Rules.Add(rule);
-                        else if (rule.Operation == OperationState.Removed)
-                            group.Rules.RemoveAll(r => r.Labels.SequenceEqual(rule.Labels));
-                    }
+                    // A rule marked Added is added, NoStateChange keeps the rule as it is.
+                    group.Rules.AddRange((data.Rules ?? new List<GroupRuleDef>()).Where(r => r.Operation == OperationState.Added));
                     return true;
                 }
             }
@@ -295,7 +297,7 @@ namespace Sage.PL.Puchatek.AppClient
                         Id = server.Groups.Count == 0 ? 1 : server.Groups.Max(g => g.Id) + 1,
                         Name = request.Name,
                         Members = new List<int>(request.Members ?? new List<int>()),
-                        Rules = (request.Rules ?? new List<GroupRuleDef>()).Where(r => r.Operation != OperationState.Removed).ToList()
+                        Rules = new List<GroupRuleDef>(request.Rules ?? new List<GroupRuleDef>())
                     });
                     return true;
                 }
@@ -374,12 +376,23 @@ namespace Sage.PL.Puchatek.AppClient
             {
                 Id = g.Id,
                 Name = g.Name,
-                Members = g.Members.Select(m => new GroupMember { Id = m, Email = Accounts.FirstOrDefault(a => a.Login.Id == m)?.Login.Email }).ToList()
+                Members = g.Members.Select(m => new GroupMember { Id = m }).ToList()
             };
         }
 
         /// <summary>
-        /// An archive is in a group when it carries a label of one of the group's rules.
+        /// A login reaches an archive when it is an administrator, or when it has BasicAccess and is a member of a
+        /// group whose labels the archive carries.
+        /// </summary>
+        internal bool Reaches(Account account, Archive a)
+        {
+            return account.Login.isAdmin == true || account.Login.Permissions.Contains(Permission.BasicAccess)
+                && Groups.Any(g => g.Members.Contains(account.Login.Id) && g.Rules.Any(r => r.Labels.Any(a.Labels.Contains)));
+        }
+
+        /// <summary>
+        /// An archive is in a group when it carries a label of one of the group's rules; the group is found by
+        /// its whole name.
         /// </summary>
         internal bool Matches(Archive a, ArchiveRequest request)
         {
@@ -396,7 +409,7 @@ namespace Sage.PL.Puchatek.AppClient
             bool inLabels = variants.Contains(PhraseArea.Labels)
                 && a.Labels.Any(l => l.IndexOf(phrase.Text, StringComparison.OrdinalIgnoreCase) >= 0);
             bool inGroups = variants.Contains(PhraseArea.Groups)
-                && Groups.Any(g => g.Name.IndexOf(phrase.Text, StringComparison.OrdinalIgnoreCase) >= 0
+                && Groups.Any(g => string.Equals(g.Name, phrase.Text, StringComparison.OrdinalIgnoreCase)
                     && g.Rules.Any(r => r.Labels.Any(a.Labels.Contains)));
             return inLabels || inGroups;
         }

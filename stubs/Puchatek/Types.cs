@@ -29,8 +29,6 @@ namespace Sage.PL.Puchatek.AppClient
 
     public class ContractorRequest
     {
-        public string NIP { get; set; }
-        public string Name { get; set; }
     }
 
     public class RegistrationData
@@ -100,7 +98,7 @@ namespace Sage.PL.Puchatek.AppClient.Archives
 
 namespace Sage.PL.Puchatek.AppClient.Users
 {
-    public enum Permission { BasicAccess, ArchivePermission, Administration }
+    public enum Permission { BasicAccess, ArchivePermission }
 
     public class Login
     {
@@ -129,12 +127,11 @@ namespace Sage.PL.Puchatek.AppClient.Users
 
 namespace Sage.PL.Puchatek.AppClient.Groups
 {
-    public enum OperationState { NoStateChange, Added, Removed }
+    public enum OperationState { NoStateChange, Added }
 
     public class GroupMember
     {
         public int Id { get; set; }
-        public string Email { get; set; }
     }
 
     public class GroupData
@@ -154,8 +151,6 @@ namespace Sage.PL.Puchatek.AppClient.Groups
 
     public class GroupDetails
     {
-        public long Id { get; set; }
-        public string Name { get; set; }
         public List<GroupRuleDef> Rules { get; set; }
     }
 

@@ -78,7 +78,7 @@ namespace Enterprise.Tests.PwfApplicationLayer
                 var record2 = DriveFixture.Record("b.pdf", "B1");
                 record2.Id = 13;
                 files.Records.Add(record2);
-                var iFile = new Sage.PL.SmfDrive.SmfFileInfo { FileName = "b.pdf", DocumentNumber = "B1", DocumentDate = record2.DocumentDate, DocumentKind = record2.DocumentKind, Version = 1 };
+                var iFile = new Sage.PL.SmfDrive.SmfFileInfo { FileName = "b.pdf", DocumentNumber = "B1", DocumentDate = record2.DocumentDate, DocumentKind = (Sage.PL.SDrive.Defs.DocumentKind)record2.DocumentKind, Version = 1 };
                 var upload2 = new SdFileIFileTaskAction(record2, iFile, (r, f, t) => drive.Drive.UploadFile(path, r));
 
                 manager.RegisterTask(TypeTask.UploadFile, upload, new SdFileTaskAdequacy(files, record));

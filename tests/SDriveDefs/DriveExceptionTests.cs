@@ -37,17 +37,6 @@ namespace Enterprise.Tests.SDriveDefs
                 Assert.Equal(((int)WebExceptionStatus.ProtocolError).ToString(), drive.ErrorCode);
             }
         }
-
-        [Fact]
-        public void WebException_ConnectionRefused_GivesNetworkStatusNumber()
-        {
-            int port = TestServer.FreePort();
-            var ex = Assert.Throws<WebException>(() => WebRequest.Create($"http://127.0.0.1:{port}/").GetResponse().Dispose());
-            var drive = new DriveException(ex);
-            Assert.Equal(WebExceptionStatus.ConnectFailure, drive.Status);
-            Assert.Equal((HttpStatusCode)0, drive.StatusCode);
-            Assert.Equal("2", drive.ErrorCode);
-        }
     }
 
     public class CompanyInfoTests

@@ -46,8 +46,8 @@ namespace Enterprise.Tests.SmfDrive
             FileName = name,
             DocumentNumber = number,
             DocumentDate = new DateTime(2026, 3, 14),
-            DocumentKind = DocumentKind.PurchaseInvoice,
-            State = DocumentState.Accepted,
+            DocumentKind = (short)DocumentKind.PurchaseInvoice,
+            State = (int)DocumentState.Accepted,
             Version = version,
             AcceptedVersion = 1,
             ContractorName = "Kontrahent",
@@ -175,7 +175,7 @@ namespace Enterprise.Tests.SmfDrive
             using (var f = new DriveFixture())
             {
                 var record = f.Upload("a.pdf", "A1", "zawartość");
-                var file = f.Drive.GetFile(new SmfFileInfo { FileName = "a.pdf", DocumentNumber = "A1", DocumentDate = record.DocumentDate, DocumentKind = record.DocumentKind, Version = 1 });
+                var file = f.Drive.GetFile(new SmfFileInfo { FileName = "a.pdf", DocumentNumber = "A1", DocumentDate = record.DocumentDate, DocumentKind = (DocumentKind)record.DocumentKind, Version = 1 });
                 Assert.Equal("A1", file.DocumentNumber);
                 Assert.Equal("A1", f.Drive.GetFilesByTagLabel(Labels.SdDocNumber + "A1").Single().DocumentNumber);
                 Assert.Null(f.Drive.GetFilesByTagLabel("brak"));
@@ -215,6 +215,20 @@ namespace Enterprise.Tests.SmfDrive
         }
 
         [Fact]
+        public void KindLabel_AsUploaded_StillFindsTheFileAfterARelabel()
+        {
+            using (var f = new DriveFixture())
+            {
+                var record = f.Upload("a.pdf", "A");
+                string kind = Labels.SdDocKind + (short)DocumentKind.PurchaseInvoice;
+                Assert.NotNull(f.Drive.GetFilesByTagLabel(kind));
+
+                Assert.True(f.Drive.UpdateLabelByPrefix(record.GenerateSmfFileName(), "", Labels.SdState, Labels.SdState + (int)DocumentState.Rejected));
+                Assert.Single(f.Drive.GetFilesByTagLabel(kind));
+            }
+        }
+
+        [Fact]
         public void Relabel_ByIdFileAndPrefix_KeepsTheOtherLabels()
         {
             using (var f = new DriveFixture())
@@ -245,7 +259,8 @@ namespace Enterprise.Tests.SmfDrive
             Assert.Equal(bytes.Length, attributes.GetContentLength());
             Assert.Equal(attributes.GuidId, FileAttributes.DeserializeFromByteArray(bytes).GuidId);
             var path = attributes.SerializeToFile();
-            Assert.Equal(DocumentKind.SalesInvoice, FileAttributes.DeserializeFromByteArray(Encoding.UTF8.GetBytes(File.ReadAllText(path))).DocumentType);
+            Assert.Equal(bytes, File.ReadAllBytes(path));
+            Assert.Equal(DocumentKind.SalesInvoice, FileAttributes.DeserializeFromByteArray(File.ReadAllBytes(path)).DocumentType);
             File.Delete(path);
             Assert.Null(FileAttributes.DeserializeFromByteArray(Encoding.UTF8.GetBytes("{zły")));
         }
