@@ -198,9 +198,7 @@ namespace Sage.PL.PWF.ApplicationLayer
             // First check if communication is ok
             if (this.drive != null && !this.drive.CommunicationSuspended)
             {
-                // The cache key is always built from the logged user, even when another email is
-                // checked.
-                var cacheKey = this.GetCacheKey();
+                var cacheKey = this.GetCacheKey(userEmail?.ToLower());
                 var tmpResultCandidate = CacheObject.Get(cacheKey);
                 // The cache is read only when asked, but a fresh result is always written back,
                 // refreshing its lifetime.

@@ -75,7 +75,8 @@ namespace Sage.PL.PWF.ApplicationLayer
                     if (m_synchronizationContext != null)
                         m_synchronizationContext.Post(a_state => handler(m_synchronizationContext, eventArgs), null);
                     else
-                        handler.BeginInvoke(sessionParameters == null ? Int32.MinValue : sessionParameters.SessionId, eventArgs, null, null);
+                        foreach (EventHandler<T> one in handler.GetInvocationList())
+                            one.BeginInvoke(sessionParameters == null ? Int32.MinValue : sessionParameters.SessionId, eventArgs, null, null);
             }
             catch
             { }

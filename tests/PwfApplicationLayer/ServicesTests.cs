@@ -56,6 +56,19 @@ namespace Enterprise.Tests.PwfApplicationLayer
             Assert.False(service.CheckPermisions(false));
             service.Clear();
         }
+
+        [Fact]
+        public void CheckPermisions_CachesEachCheckedUserApart()
+        {
+            var f = new DriveFixture();
+            f.Server.AddLogin("inny@firma.pl", "x", false, Permission.BasicAccess);
+            var service = new SecurityService(f.Drive, Config(), SeatTypes.SmfSender);
+            service.Clear();
+            Assert.True(service.CheckPermisions(true));
+            Assert.False(service.CheckPermisions(true, "inny@firma.pl"));
+            Assert.True(service.CheckPermisions(true));
+            service.Clear();
+        }
     }
 
     public class SynchroContextToolTests
@@ -161,6 +174,48 @@ namespace Enterprise.Tests.PwfApplicationLayer
             Assert.Empty(collection);
             Assert.False(manager.CurrenSessionFaultedTaskExists);
             collection.Dispose();
+            manager.Stop();
+        }
+
+        private static TasksManager RunManager()
+        {
+            var manager = new TasksManager();
+            manager.Initialize();
+            manager.Run(new MemoryTaskRepository(), new MemoryFileRepository(), new SessionParameters { CompanyId = 1, SessionId = 2 });
+            return manager;
+        }
+
+        [Fact]
+        public void FaultedTask_StaysListedWithItsFault()
+        {
+            var manager = RunManager();
+            var collection = new CurrentSessionTasksCollection(manager, StartDispatcher());
+            var gate = new ManualResetEvent(false);
+            manager.RegisterTask(TypeTask.FIN, new UniqueTaskAction("b", n => { gate.WaitOne(); throw new InvalidOperationException("zepsute"); }));
+            Assert.True(WaitFor(() => collection.Any(p => p.TaskRecord.State == TaskState.InWork)));
+            gate.Set();
+            Assert.True(WaitFor(() => collection.Any(p => p.TaskRecord.State == TaskState.Faulted)));
+            // The list's timer runs twice meanwhile.
+            Thread.Sleep(2500);
+            Assert.Equal((TaskState.Faulted, "zepsute"), (collection.Single().TaskRecord.State, collection.Single().TaskRecord.Description));
+            collection.Dispose();
+            manager.Stop();
+        }
+
+        [Fact]
+        public void TwoListsAndTwoHandlers_AllGetTheNotices()
+        {
+            var manager = RunManager();
+            var dispatcher = StartDispatcher();
+            var lists = new[] { new CurrentSessionTasksCollection(manager, dispatcher), new CurrentSessionTasksCollection(manager, dispatcher) };
+            bool first = false, second = false;
+            manager.TaskStateChanged += (s, e) => first = true;
+            manager.TaskStateChanged += (s, e) => second = true;
+            var gate = new ManualResetEvent(false);
+            manager.RegisterTask(TypeTask.FIN, new UniqueTaskAction("c", n => gate.WaitOne()));
+            Assert.True(WaitFor(() => first && second && lists.All(l => l.Any(p => p.TaskRecord.State == TaskState.InWork))));
+            gate.Set();
+            Array.ForEach(lists, l => l.Dispose());
             manager.Stop();
         }
 

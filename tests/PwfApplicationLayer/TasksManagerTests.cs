@@ -108,7 +108,8 @@ namespace Enterprise.Tests.PwfApplicationLayer
                 var report = manager.GetDiagnosticsReport();
                 Assert.Contains("SkippedRunningTasks: 1", report);
                 Assert.Contains("RegisteredTasks: 7", report);
-                Assert.True(manager.GetSessionTotalCompletedCount() >= 5);
+                Assert.Equal(5, manager.GetSessionTotalCompletedCount());
+                Assert.Contains("Faulted: 1", report);
 
                 manager.RemoveFaultedTasks(new[] { faulted });
                 Assert.False(manager.CurrenSessionFaultedTaskExists);

@@ -116,11 +116,12 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         /// </summary>
         private void removeOldTasksHandler(object sender, System.Timers.ElapsedEventArgs e)
         {
-            // Nothing listed and nothing queued means there is nothing to drain or expire.
-            if (this.Count == 0 && changesQueue.Count == 0)
+            // Nothing listed, buffered or queued means there is nothing to drain or expire.
+            if (this.Count == 0 && changesQueue.Count == 0 && createdTasks.Count == 0)
                 return;
 
             // Przetworzenie zaległych zmian
+            injectCreatedFromBuf(true);
             processQueuedChange(10);
 
             DateTime now = DateTime.Now;

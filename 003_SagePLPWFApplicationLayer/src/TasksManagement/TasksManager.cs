@@ -411,9 +411,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                 if ( this.TaskStateChanged != null )
                     this.TaskStateChanged.BeginInvokeHandlers( new PwfTaskEventArgs( false, TaskStatus.Created, regTasks ) );
                 if ( this.DotNetTaskStateChanged != null )
-                    this.DotNetTaskStateChanged.BeginInvoke( null,
-                                                             new PwfTaskEventArgs( false, TaskStatus.Created, regTasks ),
-                                                             null, null );
+                    this.beginDotNetTaskStateChanged( new PwfTaskEventArgs( false, TaskStatus.Created, regTasks ) );
 
                 this.mDiagnostics.IncrementRegisteredTasks();
             }//eof if
@@ -469,9 +467,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                 this.TaskStateChanged.BeginInvokeHandlers( new PwfTaskEventArgs( false, TaskStatus.Created, okRegTasks ) );
 
             if ( this.DotNetTaskStateChanged != null )
-                this.DotNetTaskStateChanged.BeginInvoke( null,
-                                                         new PwfTaskEventArgs( false, TaskStatus.Created, okRegTasks ),
-                                                         null, null );
+                this.beginDotNetTaskStateChanged( new PwfTaskEventArgs( false, TaskStatus.Created, okRegTasks ) );
 
             //Powiadomienia o liczbie zadań
             for ( int i = 0; i < okRegTasks.Length; i++ )
@@ -524,11 +520,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
             if ( this.TaskStateChanged != null )
                 this.TaskStateChanged.BeginInvokeHandlers( new PwfTaskEventArgs( false, TaskStatus.Canceled, new TaskRegistration[0] ) );
             if ( this.DotNetTaskStateChanged != null )
-                this.DotNetTaskStateChanged.BeginInvoke( null,
-                                                         new PwfTaskEventArgs( false,
-                                                                               TaskStatus.Canceled,
-                                                                               new TaskRegistration[0] ),
-                                                         null, null );
+                this.beginDotNetTaskStateChanged( new PwfTaskEventArgs( false, TaskStatus.Canceled, new TaskRegistration[0] ) );
         }//eof RemoveFaultedTasks
         //====================================================================
         /// <summary>
@@ -750,9 +742,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                     if ( this.TaskStateChanged != null )
                         this.TaskStateChanged.BeginInvokeHandlers( new PwfTaskEventArgs( false, TaskStatus.Canceled, lstCancel ) );
                     if ( this.DotNetTaskStateChanged != null )
-                        this.DotNetTaskStateChanged.BeginInvoke( null,
-                                                                 new PwfTaskEventArgs( false, TaskStatus.Canceled, lstCancel ),
-                                                                 null, null );
+                        this.beginDotNetTaskStateChanged( new PwfTaskEventArgs( false, TaskStatus.Canceled, lstCancel ) );
                 }//eof if
             }
             catch { }
@@ -865,10 +855,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                     if ( this.TaskStateChanged != null )
                         this.TaskStateChanged.BeginInvokeHandlers( new PwfTaskEventArgs( false, TaskStatus.Canceled, new TaskRegistration[] { regTaskRecord } ) );
                     if ( this.DotNetTaskStateChanged != null )
-                        this.DotNetTaskStateChanged.BeginInvoke( null,
-                                                                 new PwfTaskEventArgs( false, TaskStatus.Canceled,
-                                                                                       new TaskRegistration[] { regTaskRecord } ),
-                                                                 null, null );
+                        this.beginDotNetTaskStateChanged( new PwfTaskEventArgs( false, TaskStatus.Canceled, new TaskRegistration[] { regTaskRecord } ) );
                     return;
                 }//eof if
 
@@ -893,10 +880,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                         if ( this.TaskStateChanged != null )
                             this.TaskStateChanged.BeginInvokeHandlers( new PwfTaskEventArgs( false, TaskStatus.Canceled, new TaskRegistration[] { regTaskRecord } ) );
                         if ( this.DotNetTaskStateChanged != null )
-                            this.DotNetTaskStateChanged.BeginInvoke( null,
-                                                                     new PwfTaskEventArgs( false, TaskStatus.Canceled,
-                                                                                           new TaskRegistration[] { regTaskRecord } ),
-                                                                     null, null );
+                            this.beginDotNetTaskStateChanged( new PwfTaskEventArgs( false, TaskStatus.Canceled, new TaskRegistration[] { regTaskRecord } ) );
                         return;
                     }
                 }
@@ -940,9 +924,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                     if ( this.TaskStateChanged != null )
                         this.TaskStateChanged.BeginInvokeHandlers( new PwfTaskEventArgs( false, TaskStatus.Faulted, new TaskRegistration[] { regTaskRecord } ) );
                     if ( this.DotNetTaskStateChanged != null )
-                        this.DotNetTaskStateChanged.BeginInvoke( null,
-                                                                 new PwfTaskEventArgs( false, TaskStatus.Faulted, new TaskRegistration[] { regTaskRecord } ),
-                                                                 null, null );
+                        this.beginDotNetTaskStateChanged( new PwfTaskEventArgs( false, TaskStatus.Faulted, new TaskRegistration[] { regTaskRecord } ) );
                 }
                 catch { }
             }//eof try
@@ -1194,8 +1176,13 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
             try
             {
                 //Wszystkie
+                // A final state is counted once, when the task's removal is published.
                 foreach ( var wt in wts )
-                    this.mDiagnostics.Increment( wt.Status );
+                {
+                    TaskStatus status = wt.Status;
+                    if ( removed || ( status != TaskStatus.RanToCompletion && status != TaskStatus.Canceled && status != TaskStatus.Faulted ) )
+                        this.mDiagnostics.Increment( status );
+                }//eof foreach
 
                 //Powiadomienia .Net Framework < 4
                 if ( this.DotNetTaskStateChanged != null )
@@ -1207,11 +1194,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                         if ( this.DotNetTaskStateChanged == null ) break;
                         // Delegate BeginInvoke runs the handlers on a thread-pool thread, so
                         // listeners must marshal to their own UI thread.
-                        this.DotNetTaskStateChanged.BeginInvoke( null,
-                                                                 new PwfTaskEventArgs( removed,
-                                                                                       wt.Status,
-                                                                                       new TaskRegistration[] { new TaskRegistration( wt.RegTaskRecord ) } ),
-                                                                 null, null );
+                        this.beginDotNetTaskStateChanged( new PwfTaskEventArgs( removed, wt.Status, new TaskRegistration[] { new TaskRegistration( wt.RegTaskRecord ) } ) );
                     }//eof foreach
                 }//eof if
 
@@ -1232,6 +1215,16 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
             }
 
         }//eof publishTaskEvent
+        //====================================================================
+        /// <summary>
+        /// Begins each handler of DotNetTaskStateChanged on a thread-pool thread; Delegate.BeginInvoke
+        /// takes a delegate with a single target only.
+        /// </summary>
+        private void beginDotNetTaskStateChanged( PwfTaskEventArgs args )
+        {
+            foreach ( EventHandler<PwfTaskEventArgs> handler in this.DotNetTaskStateChanged.GetInvocationList() )
+                handler.BeginInvoke( null, args, null, null );
+        }//eof beginDotNetTaskStateChanged
         //====================================================================
         /// <summary>
         /// Uzyskuje kontrolę wyświetlającą listę zadań z bieżąc sesji

@@ -23,6 +23,25 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
 
         public PwfTaskRecord TaskRecord { get; private set; }
         public SdFileRecord FileRecord { get; private set; }
+
+        private static readonly Dictionary<short, string> stateNames = new Dictionary<short, string>
+        {
+            { TaskState.Created, "oczekuje" }, { TaskState.Waiting, "oczekuje" }, { TaskState.InWork, "w trakcie" },
+            { TaskState.Completed, "zakończone" }, { TaskState.Canceled, "anulowane" }, { TaskState.Faulted, "błąd" },
+            { TaskState.RegistrationCanceled, "anulowane" }, { TaskState.Blocked, "wstrzymane" },
+            { TaskState.Resumed, "wznowione" }, { TaskState.LostConnection, "brak połączenia" }
+        };
+
+        /// <summary>
+        /// The row of the task lists: the task's file name, or its task code where it has no file, its state
+        /// and the description of a fault.
+        /// </summary>
+        public override string ToString()
+        {
+            string state = stateNames.TryGetValue(this.TaskRecord.State, out var name) ? name : this.TaskRecord.State.ToString();
+            string text = $"{this.FileRecord?.FileName ?? this.TaskRecord.TaskCode}: {state}";
+            return string.IsNullOrEmpty(this.TaskRecord.Description) ? text : $"{text} ({this.TaskRecord.Description})";
+        }
     }
 
     /// <summary>
@@ -155,8 +174,8 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         }
 
         /// <summary>
-        /// Applies changed tasks: removed ones leave the list (faulted ones stay until the user removes
-        /// them), others replace their entry or are added. Then finished tasks of this session, and
+        /// Applies changed tasks: removed ones leave the list (faulted ones stay, with their faulted record,
+        /// until the user removes them), others replace their entry or are added. Then finished tasks of this session, and
         /// tasks of other sessions that are not among the pairs, leave the list.
         /// </summary>
         protected void refresh(bool removed, IEnumerable<TaskRecordsPair> pairs)
@@ -173,9 +192,9 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                         {
                             this.processed[pair.TaskRecord.GuidId] = pair;
                             int index = indexOf(pair.TaskRecord.GuidId);
-                            if (removed)
+                            if (removed && pair.TaskRecord.State != TaskState.Faulted)
                             {
-                                if (index >= 0 && pair.TaskRecord.State != TaskState.Faulted)
+                                if (index >= 0)
                                     this.RemoveAt(index);
                             }
                             else if (index >= 0)

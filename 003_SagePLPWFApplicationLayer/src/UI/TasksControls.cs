@@ -1,14 +1,28 @@
+using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Sage.PL.PWF.ApplicationLayer.TasksManagement;
 
 namespace Sage.PL.PWF.UI.Task
 {
     /// <summary>
-    /// List of the tasks of one collection.
+    /// List of the tasks of one collection; Delete hands the selected tasks to the collection to cancel or
+    /// remove, and the collection is closed when the list is unloaded.
     /// </summary>
     public class TasksList : ListBox
     {
         private WorkingTasksCollection workingTasksCollection;
+
+        public TasksList()
+        {
+            this.SelectionMode = SelectionMode.Extended;
+            this.Unloaded += (s, e) => this.workingTasksCollection?.Closing();
+            this.KeyDown += (s, e) =>
+            {
+                if (e.Key == Key.Delete && this.workingTasksCollection != null)
+                    this.workingTasksCollection.CancelTasks(this.SelectedItems.Cast<TaskRecordsPair>().ToArray());
+            };
+        }
 
         public WorkingTasksCollection WorkingTasksCollection
         {
@@ -17,7 +31,6 @@ namespace Sage.PL.PWF.UI.Task
             {
                 this.workingTasksCollection = value;
                 this.ItemsSource = value;
-                this.DisplayMemberPath = "TaskRecord.Description";
                 value?.Loaded();
             }
         }
