@@ -167,7 +167,11 @@ namespace Sage.PL.Puchatek.AppClient
             {
                 var account = Authorized();
                 lock (server)
-                    return Reached(account, server.Archives.FirstOrDefault(match)) ?? throw new FileNotFoundException("Nie znaleziono pliku w archiwum: " + what);
+                {
+                    var found = server.Archives.Where(match).ToList();
+                    return found.FirstOrDefault(a => server.Reaches(account, a)) ?? Reached(account, found.FirstOrDefault())
+                        ?? throw new FileNotFoundException("Nie znaleziono pliku w archiwum: " + what);
+                }
             }
 
             public bool DeleteFile(Guid archiveUUID)
