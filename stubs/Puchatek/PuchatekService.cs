@@ -87,6 +87,8 @@ namespace Sage.PL.Puchatek.AppClient
 
             private static ServiceResult<T> Fail<T>(string code, string message) => new ServiceResult<T> { ErrorCode = code, ErrorMessage = message };
 
+            private static ServiceResult<T> NotLoggedIn<T>() => Fail<T>("UNAUTHORIZED", "Nieprawidłowy login lub hasło");
+
             public void SetApiKey(string apiKey) { }
 
             public void SetAuthenticationCredentials(string login, string password)
@@ -100,7 +102,7 @@ namespace Sage.PL.Puchatek.AppClient
                 if (!Uri.IsWellFormedUriString(server.ApiUrl, UriKind.Absolute))
                     return Fail<object>("CONNECTION_ERROR", "Brak połączenia z serwerem");
                 if (checkCredentials && Current == null)
-                    return Fail<object>("UNAUTHORIZED", "Nieprawidłowy login lub hasło");
+                    return NotLoggedIn<object>();
                 return new ServiceResult<object> { Success = true };
             }
 
@@ -125,7 +127,7 @@ namespace Sage.PL.Puchatek.AppClient
             {
                 var account = Current;
                 if (account == null)
-                    return Fail<PutArchiveBeginResult>("UNAUTHORIZED", "Nieprawidłowy login lub hasło");
+                    return NotLoggedIn<PutArchiveBeginResult>();
                 if (!account.Login.Permissions.Contains(Permission.ArchivePermission))
                     return Fail<PutArchiveBeginResult>("FORBIDDEN", "Brak uprawnień do archiwum");
                 if (string.IsNullOrEmpty(request.Name) || !File.Exists(request.FilePath))
@@ -139,7 +141,7 @@ namespace Sage.PL.Puchatek.AppClient
             public IOperationResult SendFileToArchiveEnd(PutArchiveRequest request, PutArchiveBeginResult begin)
             {
                 if (Current == null)
-                    return Fail<object>("UNAUTHORIZED", "Nieprawidłowy login lub hasło");
+                    return NotLoggedIn<object>();
                 var content = File.ReadAllBytes(request.FilePath);
                 lock (server)
                 {
@@ -391,12 +393,11 @@ namespace Sage.PL.Puchatek.AppClient
         internal bool Reaches(Account account, Archive a)
         {
             return account.Login.isAdmin == true || account.Login.Permissions.Contains(Permission.BasicAccess)
-                && Groups.Any(g => g.Members.Contains(account.Login.Id) && g.Rules.Any(r => r.Labels.Any(a.Labels.Contains)));
+                && Groups.Any(g => g.Members.Contains(account.Login.Id) && g.Covers(a));
         }
 
         /// <summary>
-        /// An archive is in a group when it carries a label of one of the group's rules; the group is found by
-        /// its whole name.
+        /// Whether the archive answers the request; a group search finds the group by its whole name.
         /// </summary>
         internal bool Matches(Archive a, ArchiveRequest request)
         {
@@ -413,8 +414,7 @@ namespace Sage.PL.Puchatek.AppClient
             bool inLabels = variants.Contains(PhraseArea.Labels)
                 && a.Labels.Any(l => l.IndexOf(phrase.Text, StringComparison.OrdinalIgnoreCase) >= 0);
             bool inGroups = variants.Contains(PhraseArea.Groups)
-                && Groups.Any(g => string.Equals(g.Name, phrase.Text, StringComparison.OrdinalIgnoreCase)
-                    && g.Rules.Any(r => r.Labels.Any(a.Labels.Contains)));
+                && Groups.Any(g => string.Equals(g.Name, phrase.Text, StringComparison.OrdinalIgnoreCase) && g.Covers(a));
             return inLabels || inGroups;
         }
 
@@ -457,6 +457,9 @@ namespace Sage.PL.Puchatek.AppClient
             public string Name;
             public List<int> Members;
             public List<GroupRuleDef> Rules;
+
+            /// <summary>The archive is in the group when it carries a label of one of the group's rules.</summary>
+            public bool Covers(Archive a) => Rules.Any(r => r.Labels.Any(a.Labels.Contains));
         }
     }
 }

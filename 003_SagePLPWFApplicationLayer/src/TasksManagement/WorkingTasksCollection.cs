@@ -175,8 +175,8 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
 
         /// <summary>
         /// Applies changed tasks: removed ones leave the list (faulted ones stay, with their faulted record,
-        /// until the user removes them), others replace their entry or are added. Then finished tasks of this session, and
-        /// tasks of other sessions that are not among the pairs, leave the list.
+        /// until the user removes them), others replace their entry or are added. Then finished tasks of this
+        /// session, and tasks of other sessions that are not among the pairs, leave the list.
         /// </summary>
         protected void refresh(bool removed, IEnumerable<TaskRecordsPair> pairs)
         {
