@@ -31,14 +31,11 @@ namespace Enterprise.Tests.PwfApplicationLayer
 
         private static DriveException TooManyRequests()
         {
-            int port = TestServer.FreePort();
-            using (var listener = new HttpListener())
+            string url = $"http://127.0.0.1:{TestServer.FreePort()}/";
+            using (TestServer.AnswerOnce(url, 429))
             {
-                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-                listener.Start();
-                var answer = Task.Run(() => { var ctx = listener.GetContext(); ctx.Response.StatusCode = 429; ctx.Response.Close(); });
-                try { WebRequest.Create($"http://127.0.0.1:{port}/").GetResponse().Dispose(); }
-                catch (WebException ex) { answer.Wait(); return new DriveException(ex); }
+                try { WebRequest.Create(url).GetResponse().Dispose(); }
+                catch (WebException ex) { return new DriveException(ex); }
             }
             throw new InvalidOperationException();
         }

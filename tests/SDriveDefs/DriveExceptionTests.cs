@@ -1,5 +1,4 @@
 using System.Net;
-using System.Threading.Tasks;
 using Sage.PL.SDrive.Defs;
 using Xunit;
 
@@ -18,19 +17,10 @@ namespace Enterprise.Tests.SDriveDefs
         [Fact]
         public void WebException_FromHttp429_KeepsStatusAndHttpStatus()
         {
-            int port = TestServer.FreePort();
-            using (var listener = new HttpListener())
+            string url = $"http://127.0.0.1:{TestServer.FreePort()}/";
+            using (TestServer.AnswerOnce(url, 429))
             {
-                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-                listener.Start();
-                var answer = Task.Run(() =>
-                {
-                    var ctx = listener.GetContext();
-                    ctx.Response.StatusCode = 429;
-                    ctx.Response.Close();
-                });
-                var ex = Assert.Throws<WebException>(() => WebRequest.Create($"http://127.0.0.1:{port}/").GetResponse().Dispose());
-                answer.Wait();
+                var ex = Assert.Throws<WebException>(() => WebRequest.Create(url).GetResponse().Dispose());
                 var drive = new DriveException(ex);
                 Assert.Equal(WebExceptionStatus.ProtocolError, drive.Status);
                 Assert.Equal((HttpStatusCode)429, drive.StatusCode);

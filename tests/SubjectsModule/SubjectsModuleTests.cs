@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text;
-using System.Threading.Tasks;
 using Sage.PL.Database.Interfaces;
 using Sage.PL.Forte.Subjects.DAL;
 using Sage.PL.Forte.Subjects.DAL.Repositories;
@@ -125,21 +122,12 @@ namespace Enterprise.Tests.SubjectsModule
             // sha512sum of "20261214" + ActiveNip + Account1, then sha512sum of that hex: 2 transformations.
             const string digest = "398726fd2cad66cbd3cca83b7857d9018fa14c7f702245625236394de5cb69da59d23b9d76b8ba6c55ac64ae198d79b4b3860ba9a853067f8f555397b9ad892b";
             registry.Dispose();
-            using (var listener = new HttpListener())
+            using (TestServer.AnswerOnce(System.Configuration.ConfigurationManager.AppSettings["TaxPayerRegistryUrl"], 200,
+                "{\"naglowek\":{\"liczbaTransformacji\":2},\"skrotyPodatnikowCzynnych\":[\"" + digest + "\"],\"skrotyPodatnikowZwolnionych\":[]}"))
             {
-                listener.Prefixes.Add(System.Configuration.ConfigurationManager.AppSettings["TaxPayerRegistryUrl"]);
-                listener.Start();
-                var answer = Task.Run(() =>
-                {
-                    var context = listener.GetContext();
-                    byte[] body = Encoding.UTF8.GetBytes("{\"naglowek\":{\"liczbaTransformacji\":2},\"skrotyPodatnikowCzynnych\":[\"" + digest + "\"],\"skrotyPodatnikowZwolnionych\":[]}");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                });
                 var day = new DateTime(2026, 12, 14);
                 Assert.True(service.CheckContractorBankAccountInTaxPayerRegistry(1, 10, true, day).ResultData);
                 Assert.False(service.CheckContractorBankAccountInTaxPayerRegistry(1, 11, true, day).ResultData);
-                answer.Wait();
             }
         }
 
