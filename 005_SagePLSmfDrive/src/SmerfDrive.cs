@@ -22,7 +22,7 @@ namespace Sage.PL.SmfDrive
         private IPuchatekService client;
         /// <summary>
         /// Set only by the five-argument constructor; the download and HasAdminRights(string) error
-        /// paths call it.
+        /// paths call it when it is set.
         /// </summary>
         private ILogRepository exceptionRepository;
         private string companyNIP;
@@ -32,10 +32,9 @@ namespace Sage.PL.SmfDrive
         public string DatasetId;
         public string ClientId;
         /// <summary>
-        /// Static, so all instances share it and each constructor call overwrites it with the label
-        /// of its own NIP.
+        /// Per instance, so each drive keeps the label of its own NIP.
         /// </summary>
-        public static string smfGroupLabel;
+        public string smfGroupLabel;
         /// <summary>
         /// A clone of the invariant format, so the separators can be changed without touching the
         /// shared invariant culture instance.
@@ -544,7 +543,7 @@ namespace Sage.PL.SmfDrive
                     operationResult.Result = null;
                     operationResult.ErrorCode = "DOWNLOAD_ERROR";
                     operationResult.ErrorMessage = ex.Message;
-                    exceptionRepository.SaveException(ex);
+                    exceptionRepository?.SaveException(ex);
                 }
             }
             return operationResult;
@@ -571,7 +570,7 @@ namespace Sage.PL.SmfDrive
                     operationResult.Result = null;
                     operationResult.ErrorCode = "DOWNLOAD_ERROR";
                     operationResult.ErrorMessage = ex.Message;
-                    exceptionRepository.SaveException(ex);
+                    exceptionRepository?.SaveException(ex);
                 }
             }
             return operationResult;
@@ -615,14 +614,16 @@ namespace Sage.PL.SmfDrive
                 }
                 catch (Exception ex)
                 {
-                    // If listing all logins throws, the logged-in user's own login is used,
-                    // whatever address was asked for.
+                    // If listing all logins throws, the logged-in user's own login is used
+                    // when it is the address asked for.
                     var loginInfo = client.GetLoginInfo();
                     if (loginInfo != null && loginInfo.LoginId > 0)
                     {
                         login = client.GetLogin(loginInfo.LoginId);
+                        if (login != null && !string.Equals(login.Email, userEmail.Trim(), StringComparison.OrdinalIgnoreCase))
+                            login = null;
                     }
-                    exceptionRepository.SaveException(ex);
+                    exceptionRepository?.SaveException(ex);
                 }
                 if (login != null)
                 {

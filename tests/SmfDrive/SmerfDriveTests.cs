@@ -164,8 +164,9 @@ namespace Enterprise.Tests.SmfDrive
                 var path = Path.Combine(f.Folder, "obca.pdf");
                 File.WriteAllText(path, "x");
                 other.UploadFile(path, DriveFixture.Record("obca.pdf", "X2"));
-                // smfGroupLabel is shared by all instances: the newest constructor's NIP wins.
-                Assert.Single(other.GetFiles(DateTime.MinValue, DateTime.MaxValue, Labels.SdDocNumber + "X"));
+                // Each drive keeps the label of its own NIP.
+                Assert.Equal("X2", other.GetFiles(DateTime.MinValue, DateTime.MaxValue, Labels.SdDocNumber + "X").Single().DocumentNumber);
+                Assert.Equal("X1", f.Drive.GetFiles(DateTime.MinValue, DateTime.MaxValue, Labels.SdDocNumber + "X").Single().DocumentNumber);
             }
         }
 
@@ -187,6 +188,8 @@ namespace Enterprise.Tests.SmfDrive
                 Assert.False(failed.Success);
                 Assert.Equal("DOWNLOAD_ERROR", failed.ErrorCode);
                 Assert.False(f.Drive.DownloadFileByGuid(Guid.NewGuid()).Success);
+                // Without a log the failure is still returned.
+                Assert.False(new SmerfDrive(f.ApiUrl, DriveFixture.Nip).DownloadFile("brak.pdf").Success);
                 Assert.Equal(2, f.Log.Saved.Count);
             }
         }
@@ -243,7 +246,7 @@ namespace Enterprise.Tests.SmfDrive
                 Assert.Equal(1234.5m, relabelled.Netto);
                 Assert.Equal(file.CustomLabels, relabelled.CustomLabels);
 
-                Assert.True(f.Drive.UpdateLabelByFile(file, new List<string> { SmerfDrive.smfGroupLabel, Labels.SdOriginalName + "a.pdf", Labels.SdDocNumber + "Z" }));
+                Assert.True(f.Drive.UpdateLabelByFile(file, new List<string> { f.Drive.smfGroupLabel, Labels.SdOriginalName + "a.pdf", Labels.SdDocNumber + "Z" }));
                 Assert.Equal("Z", f.Drive.GetAllFilesForGroup().Single().DocumentNumber);
                 Assert.True(f.Drive.UpdateLabel(new List<Guid> { file.ArchiveUUID.Value }, new List<string> { "inna" }));
                 Assert.Empty(f.Drive.GetAllFilesForGroup());
@@ -296,6 +299,10 @@ namespace Enterprise.Tests.SmfDrive
             Assert.False(f.Drive.HasAdminRights("nowy@firma.pl"));
             Assert.Equal(f.AdminId, f.Drive.GetCurrentUserId());
             Assert.Equal("Firma", f.Drive.GetCompanyNameForLoggedUser());
+            // A login without an email stops the listing; only the logged-in user's own address
+            // then falls back to its login.
+            f.Server.AddLogin(null, null, false);
+            Assert.False(f.Drive.HasAdminRights("inny@firma.pl"));
         }
 
         [Fact]
@@ -318,7 +325,7 @@ namespace Enterprise.Tests.SmfDrive
             int other = f.Server.AddLogin("b@firma.pl", null, false);
             Assert.Equal(id, f.Drive.CreateGroup(new[] { other, f.AdminId }));
             var group = f.Drive.GetAllGroups().Single();
-            Assert.Equal(SmerfDrive.smfGroupLabel, group.Name);
+            Assert.Equal(f.Drive.smfGroupLabel, group.Name);
             Assert.Equal(new[] { f.AdminId, other }, group.Members.Select(m => m.Id));
         }
 
