@@ -120,10 +120,11 @@ namespace Sage.PL.JPK.ViewLayer.ViewModels
             showErrors = true;
             validateDirectory = true;
             OnPropertyChanged("DocumentsPath");
+            // Reads the indexer while validateDirectory is still raised, so the result includes
+            // the directory check.
+            bool valid = (this["DocumentsPath"] == null);
             validateDirectory = false;
-            // Reads the indexer again with validateDirectory already false, so the result comes
-            // from the check without that flag.
-            return (this["DocumentsPath"] == null);
+            return valid;
         }
 
         #region IDataErrorInfo Members
