@@ -121,9 +121,15 @@ namespace Enterprise.Tests.PwfApplicationLayer
                 manager.Stop();
                 Assert.Throws<Exception>(() => manager.RegisterTask(TypeTask.FIN, new TaskAction(t => { })));
                 Assert.True(WaitFor(() => manager.State == TaskManagerState.Ready));
+                Assert.Empty(manager.GetAllRegisteredTasks());
                 manager.Run(tasks, files, pwf.SessionParameters);
-                manager.RegisterTask(TypeTask.IMPORT, new TaskAction(t => work("again")));
+                var gate = new ManualResetEventSlim();
+                manager.RegisterTask(TypeTask.IMPORT, new TaskAction(t => { work("again"); gate.Wait(); }));
                 Assert.True(WaitFor(() => started.ContainsKey("again")));
+                // A second Run while the runner is active keeps its working tasks.
+                manager.Run(tasks, files, pwf.SessionParameters);
+                Assert.Single(manager.GetWorkingTasks());
+                gate.Set();
                 manager.Stop();
                 manager.Deinitialize();
             }
@@ -134,6 +140,7 @@ namespace Enterprise.Tests.PwfApplicationLayer
         {
             var tasks = new MemoryTaskRepository();
             var manager = new TasksManager();
+            Assert.Empty(manager.GetAllRegisteredTasks());
             manager.Initialize();
             manager.IsManagerPaused = true;
             manager.Run(tasks, new MemoryFileRepository(), new SessionParameters { CompanyId = 1, SessionId = 2 });

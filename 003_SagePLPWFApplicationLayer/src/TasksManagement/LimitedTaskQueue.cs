@@ -67,8 +67,9 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                 taskReg = null;
                 // Example: Threshold 3 and Seconds 10 with three dequeues in the last 10 seconds
                 // gives 3 > 2, so the head waits.
-                if (enqueueTimes.Count(t => (now.Ticks - t.Ticks) < limitSpan.Ticks) >(tThreshold.Threshold - 1))
-                    return false;
+                lock (enqueueTimes)
+                    if (enqueueTimes.Count(t => (now.Ticks - t.Ticks) < limitSpan.Ticks) >(tThreshold.Threshold - 1))
+                        return false;
             }
 
             // Peek and dequeue are separate steps, so with concurrent callers the item dequeued

@@ -229,12 +229,13 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         {
             // workingTasks is null before Run and after runner ends, so an empty array is returned
             // then.
-            if ( this.workingTasks == null ) return new TaskRegistration[0];
+            var working = this.workingTasks;
+            if ( working == null ) return new TaskRegistration[0];
             lock (this.mainLockObj)
             {
                 // The copy is made under the lock so the caller never enumerates the list while
                 // runner adds or removes entries.
-                return this.workingTasks
+                return working
                            .Where( wt => wt.RegTaskRecord != null )
                            .Select( wt => new TaskRegistration( wt.RegTaskRecord ) )
                            .ToArray();
@@ -299,10 +300,6 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
             this.sessionParameters = sessionParameters;
 
             if ( this.tasksRegistry == null ) this.tasksRegistry = new TasksRegistry();
-            // Working tasks and diagnostics start fresh on every Run. The registry is kept if it
-            // still exists, so registrations made before Run are not lost.
-            this.workingTasks = new List<WorkingTask>();
-            this.mDiagnostics = new ManagerDiagnostics();
 
             lock ( this.mainLockObj )
             {
@@ -311,6 +308,10 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                 if ( this.State == TaskManagerState.Ready 
                      && this.mainWork == null )
                 {
+                    // Working tasks and diagnostics start fresh with each new runner. The registry
+                    // is kept if it still exists, so registrations made before Run are not lost.
+                    this.workingTasks = new List<WorkingTask>();
+                    this.mDiagnostics = new ManagerDiagnostics();
                     this.mainCancelTokenSource = new CancellationTokenSource();
                     // The same token is passed to StartNew and to runner, so a cancel before the
                     // task starts moves it straight to Canceled.
@@ -531,14 +532,19 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         public IEnumerable<TaskRegistration> GetAllRegisteredTasks()
         {
             List<TaskRegistration> lst = new List<TaskRegistration>();
-            foreach ( var reg in this.tasksRegistry.GetAllRegisteredTasks() )
-                lst.Add( new TaskRegistration( reg ) );//Celowo nadmiarowo
+            // Both are null after the runner stops, and workingTasks before the first Run.
+            var registry = this.tasksRegistry;
+            if ( registry != null )
+                foreach ( var reg in registry.GetAllRegisteredTasks() )
+                    lst.Add( new TaskRegistration( reg ) );//Celowo nadmiarowo
             lock ( this.mainLockObj )
             {
                 // Working tasks are added after the registry snapshot. A task moving from the
                 // queue to running between the two may appear twice or not at all.
-                lst.AddRange( this.workingTasks
-                                  .Select( wt => new TaskRegistration( wt.RegTaskRecord ) ) );
+                var working = this.workingTasks;
+                if ( working != null )
+                    lst.AddRange( working
+                                      .Select( wt => new TaskRegistration( wt.RegTaskRecord ) ) );
             }//lock
             return lst;
         }//eof GetAllRegisteredTasks
@@ -771,7 +777,10 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                     }
                     catch ( AggregateException ae )
                     {
+                        // WaitAll throws once every task has ended if any was cancelled or
+                        // faulted, so the final pass still runs here.
                         this.Handle( ae );
+                        this.managecurrentTasks();
                     }//eof try
                 }
                 finally
