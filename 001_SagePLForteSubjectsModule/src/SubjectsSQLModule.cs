@@ -154,6 +154,7 @@ namespace Sage.PL.Forte.Subjects.Module
 		private void DatabaseManager_DatabaseOpened(object sender, DatabaseEventArgs e)
 		{
 			DAL.SubjectsSchema.Apply(databaseManager.Connection);
+			permisionsCache?.Dispose();
 			permisionsCache = new MemoryCache(nameof(SubjectsSQLModule) + ".PermisionsCache");
 			permissionsRepository.PermissionsChanged += PermissionsRepository_PermissionsChanged;
 		}
@@ -165,7 +166,10 @@ namespace Sage.PL.Forte.Subjects.Module
 		private void PermissionsRepository_PermissionsChanged(object sender, Users.Interfaces.Repositories.PermissionsChangedEventArgs e)
 		{
 			if (e.UsersChangedPermissionsDictionary.ContainsKey(loginService.CurrentUser.Id))
+			{
+				permisionsCache?.Dispose();
 				permisionsCache = new MemoryCache(nameof(SubjectsSQLModule) + ".PermisionsCache");
+			}
 		}
 
 		/// <summary>
@@ -174,6 +178,7 @@ namespace Sage.PL.Forte.Subjects.Module
 		/// </summary>
 		private void DatabaseManager_DatabaseClosed(object sender, DatabaseEventArgs e)
 		{
+			permisionsCache?.Dispose();
 			permisionsCache = null;
 			permissionsRepository.PermissionsChanged -= PermissionsRepository_PermissionsChanged;
 		}
@@ -250,11 +255,13 @@ namespace Sage.PL.Forte.Subjects.Module
 				dialogResult = accountsLinkForm.ShowDialog(new Helpers.Win32WindowForms(win32Window.Handle));
 			else
 				dialogResult = accountsLinkForm.ShowDialog();
+			object pickedAccount = accountsLinkForm.SelectedAccount;
+			accountsLinkForm.Dispose();
 
 			if (dialogResult == DialogResult.OK)
 			{
 				var result = new CardIndexViewOpenResult(true);
-				if (accountsLinkForm.SelectedAccount is Symfonia.Common.Subjects.BankingInfos.IAccount selectedAccount)
+				if (pickedAccount is Symfonia.Common.Subjects.BankingInfos.IAccount selectedAccount)
 				{
 					var selectedAccountDto = new Sage.PL.Subjects.Interfaces.Contractors.DTO.BankAccount();
 
