@@ -60,8 +60,8 @@ partial class ActiveDesktopUIService : IActiveDesktopUIService
 
         if (createControlIfNeeded)
         {
+            wasSomethingCreated = _activeDesktopControl == null;
             CreateControl();
-            wasSomethingCreated = true;
         }
 
         if (_activeDesktopControl != null)
