@@ -48,22 +48,22 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
 
             // Pobranie wszystkich rejestracji
             List<TaskRecordsPair> initialRawRecords = new List<TaskRecordsPair>();
-            IEnumerable<PwfTaskRecord> buff1 = taskRepository.GetRecords(sessionParams.CompanyId, sessionParams.SessionId);
+            IEnumerable<PwfTaskRecord> taskRecords = taskRepository.GetRecords(sessionParams.CompanyId, sessionParams.SessionId);
 
-            if (buff1 != null)
+            if (taskRecords != null)
             {
                 // Only faulted jobs are listed initially, so only their file records are fetched;
                 // Distinct avoids asking for the same file twice.
-                SdFileRecord[] buff2 = fileRepository.GetRecords(sessionParams.CompanyId, buff1.Where(r => r.State == (short)PWF.Defs.TaskState.Faulted)
+                SdFileRecord[] fileRecords = fileRepository.GetRecords(sessionParams.CompanyId, taskRecords.Where(r => r.State == TaskState.Faulted)
                                                                                    .Select(r => r.SdFileId)
                                                                                    .Distinct())
                                                      .ToArray();
 
                 // Pobranie kartotek, rekordy kartotek pobrane osobnym zapytaniem do SQL co jest wydajniejsze niż LINQ JOIN kiedy jest kartotek mało, a zadań dużo
-                foreach (var pair in from task in buff1
-                                     join file in buff2 on task.SdFileId equals file.Id into taskGroup
+                foreach (var pair in from task in taskRecords
+                                     join file in fileRecords on task.SdFileId equals file.Id into taskGroup
                                      from item in taskGroup.DefaultIfEmpty()
-                                     where task.State == (short)PWF.Defs.TaskState.Faulted
+                                     where task.State == TaskState.Faulted
                                      let c = new { task = task, file = item }
                                      select new { Task = c.task, File = c.file })
                     initialRawRecords.Add(new TaskRecordsPair(pair.Task, pair.File));
@@ -130,7 +130,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
             {
                 // A Working record older than 30 seconds is only a candidate; it is cancelled only
                 // if the manager no longer reports it as running.
-                TaskRecordsPair[] fakes = this.Where(t => t.TaskRecord.State == (short)PWF.Defs.TaskState.InWork && (now - t.TaskRecord.StartDate).TotalSeconds > 30).ToArray();
+                TaskRecordsPair[] fakes = this.Where(t => t.TaskRecord.State == TaskState.InWork && (now - t.TaskRecord.StartDate).TotalSeconds > 30).ToArray();
 
                 if (fakes.Length > 0)
                 {
@@ -139,7 +139,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
 
                     foreach (TaskRecordsPair task in fakes)
                         if (currentlyRunning.Any(t => t.TaskRecord.GuidId == task.TaskRecord.GuidId) == false)
-                            task.TaskRecord.State = (short)PWF.Defs.TaskState.Canceled;
+                            task.TaskRecord.State = TaskState.Canceled;
                 }
             }
 
@@ -174,13 +174,13 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         {
             // Anuluj w menadżerze zadań
             if (tasksManager != null)
-                tasksManager.CancelRegisteredTasks(toCancel.Where(pair => pair.TaskRecord.State != (short)PWF.Defs.TaskState.Faulted).Select(pair => pair.TaskRecord));
+                tasksManager.CancelRegisteredTasks(toCancel.Where(pair => pair.TaskRecord.State != TaskState.Faulted).Select(pair => pair.TaskRecord));
 
             // Do tego w tej chwili "skolejkowane" - dodajemy wszystkie, a potem przetwarzamy wszystko 
             injectCreatedFromBuf(true);
 
             // I dopiero teraz z zawieszonych jeden po drugim, bo są w Processing
-            if (taskRepository == null || toCancel.Any(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == (short)PWF.Defs.TaskState.Faulted) == false)
+            if (taskRepository == null || toCancel.Any(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == TaskState.Faulted) == false)
                 return;
 
             try
@@ -189,23 +189,23 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                 // faulted jobs are being removed.
                 cancelling = true;
 
-                Task infiniteRemove = Task.Factory.StartNew
+                Task removeFaulted = Task.Factory.StartNew
                     (
                         () =>
                         {
                             // Runs in parallel with the list removal below; Wait then joins them,
                             // so exceptions from the task reach the AggregateException handler.
-                            tasksManager.RemoveFaultedTasks(toCancel.Where(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == (short)PWF.Defs.TaskState.Faulted).Select(pair => pair.TaskRecord));
+                            tasksManager.RemoveFaultedTasks(toCancel.Where(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == TaskState.Faulted).Select(pair => pair.TaskRecord));
                         }
                     );
 
                 // Usunięcie z listy
-                foreach (TaskRecordsPair pair in toCancel.Where(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == (short)PWF.Defs.TaskState.Faulted))
+                foreach (TaskRecordsPair pair in toCancel.Where(pair => pair != null && pair.TaskRecord != null && pair.TaskRecord.State == TaskState.Faulted))
                     Remove(pair);
 
                 // A failure here is traced and swallowed, so the call returns normally even if
                 // repository removal failed.
-                infiniteRemove.Wait();
+                removeFaulted.Wait();
             }
             catch (AggregateException aex)
             {
@@ -305,16 +305,16 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
         private void processChange(PwfTaskEventArgs args)
         {
             // Nowe doczepiamy w dodawarce
-            if (args.Removed == false && args.TaskRegistrations.Any(tr => tr.TaskRecord.State == (short)PWF.Defs.TaskState.Created))
+            if (args.Removed == false && args.TaskRegistrations.Any(tr => tr.TaskRecord.State == TaskState.Created))
             {
                 // nowe trafiają do przedpokoju
-                foreach (TaskRecordsPair pair in args.TaskRegistrations.Where(tr => tr.TaskRecord.State == (short)PWF.Defs.TaskState.Created).Select(tr => new TaskRecordsPair(tr.TaskRecord, tr.FileRecord)))
+                foreach (TaskRecordsPair pair in args.TaskRegistrations.Where(tr => tr.TaskRecord.State == TaskState.Created).Select(tr => new TaskRecordsPair(tr.TaskRecord, tr.FileRecord)))
                     createdTasks.Enqueue(pair);
 
                 // no chyba, że nie sa w wyświetlanym przedziale
-                if (args.TaskRegistrations.Count(tr => tr.TaskRecord.State == (short)PWF.Defs.TaskState.Created) != args.TaskRegistrations.Count())
+                if (args.TaskRegistrations.Count(tr => tr.TaskRecord.State == TaskState.Created) != args.TaskRegistrations.Count())
                 {
-                    refresh(args.Removed, args.TaskRegistrations.Where(tr => tr.TaskRecord.State != (short)PWF.Defs.TaskState.Created).Select(tr => new TaskRecordsPair(tr.TaskRecord, tr.FileRecord)));
+                    refresh(args.Removed, args.TaskRegistrations.Where(tr => tr.TaskRecord.State != TaskState.Created).Select(tr => new TaskRecordsPair(tr.TaskRecord, tr.FileRecord)));
                 }
                 return;
             }

@@ -164,7 +164,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                 // RemoveFaultedTasks deletes them.
                 return this.taskReposiotry.ExistsRecord( this.sessionParameters.CompanyId,
                                                          this.sessionParameters.SessionId,
-                                                         (Int16)TaskState.Faulted );
+                                                         TaskState.Faulted );
             }//eof get
         }//eof CurrenSessionFaultedTaskExists
         //====================================================================
@@ -394,7 +394,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
             {
                 GuidId = Guid.NewGuid(),
                 CompanyId = this.sessionParameters.CompanyId,
-                State = (Int16)TaskState.Created,
+                State = TaskState.Created,
                 TypeTask = (Int16)type,
                 SessionId = this.sessionParameters.SessionId,
                 UserName = this.sessionParameters.UserLogin,
@@ -444,7 +444,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                               {
                                   GuidId = Guid.NewGuid(),
                                   CompanyId = this.sessionParameters.CompanyId,
-                                  State = (Int16)TaskState.Created,
+                                  State = TaskState.Created,
                                   TypeTask = (Int16)type,
                                   SessionId = this.sessionParameters.SessionId,
                                   UserName = this.sessionParameters.UserLogin,
@@ -506,7 +506,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
             PwfTaskRecord[] faultedRecords = records
                                                 .Where( rec => rec != null && 
                                                                rec.SessionId == this.sessionParameters.SessionId &&
-                                                               rec.State == (Int16)TaskState.Faulted )
+                                                               rec.State == TaskState.Faulted )
                                                 .ToArray();
             if ( faultedRecords == null || faultedRecords.Length == 0 )
                 return;
@@ -735,7 +735,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                             // Cancelled registrations were never saved, so setting state and end
                             // date here only changes the copy passed to listeners.
                             regTask.TaskRecord.EndDate = DateTime.Now;
-                            regTask.TaskRecord.State = (Int16)TaskState.RegistrationCanceled;
+                            regTask.TaskRecord.State = TaskState.RegistrationCanceled;
                             //Lista zadań anulowanych
                             lstCancel.Add( regTask );
                             regTask = null;
@@ -859,7 +859,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                     this.mDiagnostics.IncrementSkippedRunningTasks();
                     // The record is not saved here. A skipped task leaves nothing in the
                     // repository.
-                    regTaskRecord.TaskRecord.State = (Int16)TaskState.RegistrationCanceled;
+                    regTaskRecord.TaskRecord.State = TaskState.RegistrationCanceled;
                     //Powiadomienie
                     if ( this.TaskStateChanged != null )
                         this.TaskStateChanged.BeginInvokeHandlers( new PwfTaskEventArgs( false, TaskStatus.Canceled, new TaskRegistration[] { regTaskRecord } ) );
@@ -884,7 +884,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                     {
                         //Zadanie anulowane ponieważ zadanie podobne już istnieje, czyli jest wykonywane
                         regTaskRecord.TaskRecord.EndDate = DateTime.Now;
-                        regTaskRecord.TaskRecord.State = (Int16)TaskState.RegistrationCanceled;
+                        regTaskRecord.TaskRecord.State = TaskState.RegistrationCanceled;
                         //Powiadomienie
                         if ( this.TaskStateChanged != null )
                             this.TaskStateChanged.BeginInvokeHandlers( new PwfTaskEventArgs( false, TaskStatus.Canceled, new TaskRegistration[] { regTaskRecord } ) );
@@ -922,7 +922,7 @@ namespace Sage.PL.PWF.ApplicationLayer.TasksManagement
                 mDiagnostics.IncrementFaulted();
 
                 regTaskRecord.TaskRecord.EndDate = DateTime.Now;
-                regTaskRecord.TaskRecord.State = (Int16)TaskState.Faulted;
+                regTaskRecord.TaskRecord.State = TaskState.Faulted;
                 regTaskRecord.TaskRecord.Description = ex.Message;
                 // A failure saving the faulted state is ignored so the notification below is still
                 // sent.
