@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.Windows;
 using System.Windows.Threading;
@@ -32,7 +31,6 @@ partial class ActiveDesktopUIService : IActiveDesktopUIService
     private void WriteShowActiveDesktopAccessible(bool show)
     {
         CommonUserSetting commonUserSetting = null;
-        string userSettingValue;
         ICommonUserSettingsRepository commonUserSettingsRepository = null;
         IApplicationInfo applicationInfo = null;
         IIdentifier aUserIdentifier = null;
@@ -45,8 +43,7 @@ partial class ActiveDesktopUIService : IActiveDesktopUIService
         commonUserSetting.UserId = aUserIdentifier.IntId;
         commonUserSetting.SettingKey = GetType().FullName;
         commonUserSetting.SettingName = "Tryb";
-        userSettingValue = (show) ? "1" : "0";
-        commonUserSetting.Value = userSettingValue;
+        commonUserSetting.Value = show ? "1" : "0";
         commonUserSettingsRepository.SaveSetting(commonUserSetting);
     }
 
@@ -113,10 +110,7 @@ partial class ActiveDesktopUIService : IActiveDesktopUIService
     {
         get
         {
-            bool isActiveDesktopAccessible;
-
-            isActiveDesktopAccessible = _isActiveDesktopAccessible;
-            return isActiveDesktopAccessible;
+            return _isActiveDesktopAccessible;
         }
     }
 
@@ -124,10 +118,7 @@ partial class ActiveDesktopUIService : IActiveDesktopUIService
     {
         get
         {
-            Uri uriSource;
-
-            uriSource = new Uri("https://vendor.example/fkdesktop");
-            return uriSource;
+            return new Uri("https://vendor.example/fkdesktop");
         }
     }
 
@@ -164,12 +155,9 @@ partial class ActiveDesktopUIService : IActiveDesktopUIService
     /// </summary>
     public virtual void ShowActiveDesktopIfAccessible()
     {
-        Action showActiveDesktopIfAccessibleAction = null;
-
         try
         {
-            showActiveDesktopIfAccessibleAction = new Action(ShowActiveDesktopIfAccessibleInt);
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, showActiveDesktopIfAccessibleAction);
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(ShowActiveDesktopIfAccessibleInt));
         }
         catch (Exception)
         {
@@ -185,29 +173,16 @@ partial class ActiveDesktopUIService : IActiveDesktopUIService
         bool readShowActiveDesktopAccessible;
         string appSettingValue = null;
         CommonUserSetting commonUserSetting = null;
-        string defaultValue;
-        bool defaultAccessible;
         IIdentifier aUserIdentifier = null;
         ICommonUserSettingsRepository commonUserSettingsRepository = null;
         IApplicationInfo applicationInfo = null;
 
-        NameValueCollection aAppSettings = ConfigurationManager.AppSettings;
-        string aKey = ActiveDesktopConst.UseNewActiveDesktop;
-        appSettingValue = aAppSettings.Get(aKey);
+        appSettingValue = ConfigurationManager.AppSettings.Get(ActiveDesktopConst.UseNewActiveDesktop);
 
         // Boolean.Parse throws on any value other than "true" or "false" in any case; a missing or
         // empty entry means not accessible.
-        if (!String.IsNullOrEmpty(appSettingValue) &&
-            Boolean.Parse(appSettingValue) == true)
-        {
-            defaultAccessible = true;
-        }
-        else
-        {
-            defaultAccessible = false;
-        }
-
-        _isActiveDesktopAccessible = defaultAccessible;
+        _isActiveDesktopAccessible = !String.IsNullOrEmpty(appSettingValue) &&
+            Boolean.Parse(appSettingValue);
 
         if (!IsActiveDesktopAccessible)
         {
@@ -215,7 +190,6 @@ partial class ActiveDesktopUIService : IActiveDesktopUIService
         }
         else
         {
-            aUserIdentifier = null;
             FLoginService.GetCurrentUserIdWithoutLogon(out aUserIdentifier);
             applicationInfo = _serviceFactory.Resolve(typeof(IApplicationInfo)) as IApplicationInfo;
             commonUserSettingsRepository = _serviceFactory.Resolve(typeof(ICommonUserSettingsRepository)) as ICommonUserSettingsRepository;
@@ -223,9 +197,7 @@ partial class ActiveDesktopUIService : IActiveDesktopUIService
 
             if (commonUserSetting != null)
             {
-                defaultValue = "1";
-
-                if (commonUserSetting.Value == defaultValue)
+                if (commonUserSetting.Value == "1")
                 {
                     readShowActiveDesktopAccessible = true;
                 }

@@ -8,15 +8,13 @@ public class DevicePowerPubSub : IDevicePowerPubSub
     /// Copies the delegate first so a subscriber leaving between the null check and the call cannot
     /// cause a null reference.
     /// </summary>
-    protected virtual void raise_DevicePowerEvent(int value0)
+    protected virtual void OnDevicePowerEvent(int eventCode)
     {
-        DevicePowerEventDelegate staticDevicePowerEvent = null;
+        DevicePowerEventDelegate handler = DevicePowerEvent;
 
-        staticDevicePowerEvent = DevicePowerEvent;
-
-        if (staticDevicePowerEvent != null)
+        if (handler != null)
         {
-            staticDevicePowerEvent(value0);
+            handler(eventCode);
         }
     }
 
@@ -25,6 +23,6 @@ public class DevicePowerPubSub : IDevicePowerPubSub
     /// </summary>
     public void FireDevicePowerEvent(int Event)
     {
-        raise_DevicePowerEvent(Event);
+        OnDevicePowerEvent(Event);
     }
 }

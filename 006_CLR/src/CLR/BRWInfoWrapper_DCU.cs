@@ -49,10 +49,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 	{
 		get
 		{
-			string nazwaUkladu;
-
-			nazwaUkladu = new string(pCBrwInfoCOM->NazwaUkladu);
-			return nazwaUkladu;
+			return new string(pCBrwInfoCOM->NazwaUkladu);
 		}
 	}
 
@@ -94,10 +91,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			int flagi;
-
-			flagi = pCBrwInfoCOM->Flagi;
-			return flagi;
+			return pCBrwInfoCOM->Flagi;
 		}
 	}
 
@@ -117,10 +111,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			int pozABC;
-
-			pozABC = pCBrwInfoCOM->PozABC;
-			return pozABC;
+			return pCBrwInfoCOM->PozABC;
 		}
 	}
 
@@ -132,10 +123,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			int pozIVX;
-
-			pozIVX = pCBrwInfoCOM->PozIVX;
-			return pozIVX;
+			return pCBrwInfoCOM->PozIVX;
 		}
 	}
 
@@ -147,10 +135,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			int poz123;
-
-			poz123 = pCBrwInfoCOM->Poz123;
-			return poz123;
+			return pCBrwInfoCOM->Poz123;
 		}
 	}
 
@@ -162,10 +147,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			int poz4;
-
-			poz4 = pCBrwInfoCOM->Poz4;
-			return poz4;
+			return pCBrwInfoCOM->Poz4;
 		}
 	}
 	
@@ -177,10 +159,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			int poz5;
-
-			poz5 = pCBrwInfoCOM->Poz5;
-			return poz5;
+			return pCBrwInfoCOM->Poz5;
 		}
 	}
 
@@ -188,11 +167,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 	{
 		get
 		{
-			string result;
-			
-			result = new string(pCBrwInfoCOM->Opis);
-
-			return result;
+			return new string(pCBrwInfoCOM->Opis);
 		}
 	}	
 	
@@ -200,11 +175,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 	{
 		get
 		{
-			string result;
-			
-			result = new string(pCBrwInfoCOM->Symbol);
-
-			return result;
+			return new string(pCBrwInfoCOM->Symbol);
 		}
 	}
 
@@ -219,10 +190,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			int pozWTym;
-
-			pozWTym = pCBrwInfoCOM->PozWTym;
-			return pozWTym;
+			return pCBrwInfoCOM->PozWTym;
 		}
 	}
 
@@ -234,10 +202,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			double val;
-
-			val = pCBrwInfoCOM->GetPoczRokuInDateFormat();
-			return val;
+			return pCBrwInfoCOM->GetPoczRokuInDateFormat();
 		}
 	}
 
@@ -249,10 +214,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			double val;
-
-			val = pCBrwInfoCOM->GetKonRokuInDateFormat();
-			return val;
+			return pCBrwInfoCOM->GetKonRokuInDateFormat();
 		}
 	}
 
@@ -267,10 +229,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 		}
 		get
 		{
-			int rok;
-
-			rok = pCBrwInfoCOM->Rok;
-			return rok;
+			return pCBrwInfoCOM->Rok;
 		}
 	}
 
@@ -280,10 +239,7 @@ unsafe public partial class BRWInfoWrapper : IBRWInfoInterface, IDisposable
 	/// </summary>
 	public virtual double Wynik(int miesiac)
 	{
-		double val;
-
-		val = pCBrwInfoCOM->wynik[miesiac];
-		return val;
+		return pCBrwInfoCOM->wynik[miesiac];
 	}
 	
 	/// <summary>
