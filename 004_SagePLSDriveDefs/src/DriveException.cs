@@ -72,12 +72,11 @@ namespace Sage.PL.SDrive.Defs
         {
             try
             {
-                WebException webe = innerException;
-                if (webe != null)
+                if (innerException != null)
                 {
-                    Status = webe.Status;
+                    Status = innerException.Status;
                     // Only HTTP failures carry an HttpWebResponse. Otherwise StatusCode stays 0.
-                    if (webe.Response is HttpWebResponse httpWebResponse)
+                    if (innerException.Response is HttpWebResponse httpWebResponse)
                     {
                         StatusCode = httpWebResponse.StatusCode;
                     }

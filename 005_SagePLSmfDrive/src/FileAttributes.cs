@@ -45,10 +45,9 @@ namespace Sage.PL.SmfDrive
 				{
 					try
 					{
-						FileAttributes returnValue = JsonConvert.DeserializeObject<FileAttributes>(jsonString);
-						return returnValue;
+						return JsonConvert.DeserializeObject<FileAttributes>(jsonString);
 					}
-					catch(Exception ex)
+					catch(Exception)
 					{ }
 				}
 			}
@@ -72,7 +71,7 @@ namespace Sage.PL.SmfDrive
 				File.WriteAllBytes(tempPath, SerializeToByteArray(encoding));
 				return tempPath;
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{ }
 			return string.Empty;
 		}

@@ -943,12 +943,12 @@ namespace Sage.PL.SmfDrive
         {
             if (client != null)
             {
-                var x = client.CheckConnection(false);
+                var res = client.CheckConnection(false);
                 return new OperationResult()
                 {
-                    ErrorCode = x.ErrorCode,
-                    ErrorMessage = x.ErrorMessage,
-                    Success = x.Success
+                    ErrorCode = res.ErrorCode,
+                    ErrorMessage = res.ErrorMessage,
+                    Success = res.Success
                 };
             }
             return new OperationResult();
