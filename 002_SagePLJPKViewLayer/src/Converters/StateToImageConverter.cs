@@ -23,7 +23,7 @@ System.Globalization.CultureInfo culture)
                 errorCode = (short)values[1];
             }
 
-            BitmapImage brush = null;
+            BitmapImage image = null;
             switch (state)
             {
                 case JpkStatus.DocumentValidated:
@@ -36,11 +36,11 @@ System.Globalization.CultureInfo culture)
                             // branches load the same image.
                             if (values[4] != DependencyProperty.UnsetValue && !string.IsNullOrEmpty((string)values[4]))
                             {
-                                brush = GetImage("metadata_16.png");
+                                image = GetImage("metadata_16.png");
                             }
                             else if (values[3] != DependencyProperty.UnsetValue && !string.IsNullOrEmpty((string)values[3]))
                             {
-                                brush = GetImage("metadata_16.png");
+                                image = GetImage("metadata_16.png");
                             }
 
                         }
@@ -48,38 +48,38 @@ System.Globalization.CultureInfo culture)
                     }
                 case JpkStatus.SendRecipientAccepted:
                     {
-                        brush = GetImage("Validate16.png");
+                        image = GetImage("Validate16.png");
                         break;
                     }
                 case JpkStatus.SentToClient:
                     {
-                        brush = GetImage("Sent32.png");
+                        image = GetImage("Sent32.png");
                         break;
                     }
                 case JpkStatus.ReceiveConfirmation:
                     {
-                        brush = GetImage("new_confirm_16.png");
+                        image = GetImage("new_confirm_16.png");
                         break;
                     }
                 case JpkStatus.ErrorOccurred:
                     {
-                        brush = GetImage("error16.png");
+                        image = GetImage("error16.png");
                         break;
                     }
                 case JpkStatus.ErrorDuringGeneratingJpk:
                     {
-                        brush = GetImage("warning16.png");
+                        image = GetImage("warning16.png");
                         break;
                     }
 
                 case JpkStatus.DocumentCreated:
                     {
-                        brush = GetImage("warning16.png");
+                        image = GetImage("warning16.png");
                         break;
                     }
                 case JpkStatus.SendStarted:
                     {
-                        brush = GetImage("sending16.png");
+                        image = GetImage("sending16.png");
                         break;
                     }
                 case JpkStatus.SendError:
@@ -91,16 +91,16 @@ System.Globalization.CultureInfo culture)
                         {
                             if (values[4] != DependencyProperty.UnsetValue && !string.IsNullOrEmpty((string)values[4]))
                             {
-                                brush = GetImage("Warning16.png");
+                                image = GetImage("Warning16.png");
                             }
                             else
                             {
-                                brush = GetImage("Warning16.png");
+                                image = GetImage("Warning16.png");
                             }
                         }
                         else
                         {
-                            brush = GetImage("warning16.png");
+                            image = GetImage("warning16.png");
                         }
 
 
@@ -120,15 +120,15 @@ System.Globalization.CultureInfo culture)
             // no-document image, and 400 or above shows the warning image.
             if (errorCode == 300)
             {
-                brush = GetImage("NoDoc.png");
+                image = GetImage("NoDoc.png");
             }
 
             if (errorCode >= 400)
             {
-                brush = GetImage("warning16.png");
+                image = GetImage("warning16.png");
             }
 
-            return brush;
+            return image;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter,

@@ -33,8 +33,8 @@ namespace Sage.PL.JPK.ViewLayer.Fasade
 
         public static void ManageSign()
         {
-            JpkSignSettingsWindow pathToJpkWindow = new JpkSignSettingsWindow(new JpkSignSettingsViewModel(new JpkSettingsService()));
-            pathToJpkWindow.ShowDialog();
+            JpkSignSettingsWindow signSettingsWindow = new JpkSignSettingsWindow(new JpkSignSettingsViewModel(new JpkSettingsService()));
+            signSettingsWindow.ShowDialog();
         }
     }
 }
